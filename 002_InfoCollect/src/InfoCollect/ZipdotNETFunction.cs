@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Ionic.Zip;
+
+namespace InfoCollect
+{
+    public class ZipdotNETFunction
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void ZipDirectory(string[] args, string Password)
+        {
+            // args[0] is the source folder and args[1] the archive path; fewer than two entries
+            // throws before the try.
+            string zipDirectory = args[1];
+            string strLocalPath = args[0];
+            try
+            {
+                using (ZipFile zip = new ZipFile())
+                {
+                    zip.Password = Password;
+                    zip.AddDirectory(strLocalPath);
+                    
+                    zip.Save(zipDirectory);
+                }
+            }
+            catch (Exception exec)
+            {
+                // Failures are only written to stderr, so callers cannot tell whether the archive
+                // was written.
+                Console.Error.WriteLine("Exception during zipping " + exec);
+            }
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void UnZipDirectory(string ZipFilePath, string Password)
+        {
+            try
+            {
+                using (ZipFile zip = ZipFile.Read(ZipFilePath))
+                {
+                    zip.Password = Password;
+                    foreach (ZipEntry file in zip)
+                    {
+                        // Extracts next to the archive into a folder named after it minus its last
+                        // four characters, e.g. "logs.zip" becomes "logs"; existing files are
+                        // overwritten.
+                        file.Extract(ZipFilePath.Remove(ZipFilePath.Length - 4), ExtractExistingFileAction.OverwriteSilently);
+                    }
+                }
+            }
+            catch (Exception exec)
+            {
+                Console.Error.WriteLine("Exception during zipping " + exec);
+            }
+        }
+    }
+}
