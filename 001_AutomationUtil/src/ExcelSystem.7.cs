@@ -4,7 +4,6 @@ using System.Data.OleDb;
 using System.IO;
 using System.Diagnostics;
 
-using GenFW;
 
 
 namespace AutomationUtil

@@ -16,7 +16,7 @@ namespace AutomationUtil
     ///     ExcelSystem.WriteArrayDataToExcel(@"D:\Application Data\a.xls", "CustomerDB", "B5", aa);
     ///     }  
     /// </example>
-    public class ExcelSystem
+    public partial class ExcelSystem
     {
         /// <summary>
         /// 將起始格轉換為int[] 0：col 1：row

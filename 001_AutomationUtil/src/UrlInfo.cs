@@ -120,7 +120,7 @@ namespace AutomationUtil
                     // passed to a constructor, and then this throws.
                     if (mFtpDI != null)
                     {
-                        FtpFileInfo[] FtpFIs = mFtpDI.GetFiles();
+                        List<FtpFileInfo> FtpFIs = mFtpDI.GetFiles();
                         foreach (FtpFileInfo FI in FtpFIs)
                         {
                             l.Add(new UrlFileInfo(FI));
@@ -162,7 +162,7 @@ namespace AutomationUtil
                     // list when there are no subfolders.
                     if (mFtpDI != null)
                     {
-                        FtpDirectory[] FtpDIs = mFtpDI.GetDirectories();
+                        List<FtpDirectory> FtpDIs = mFtpDI.GetDirectories();
                         foreach (FtpDirectory FD in FtpDIs)
                         {
                             l.Add(new UrlDirectoryInfo(FD));

@@ -88,7 +88,7 @@ namespace InfoCollect
                 using (FileStream fsread = new FileStream(item,FileMode.Open,FileAccess.Read))
                 {
                     using (FileStream fsDecrypted = new FileStream(sOutputFilename,
-                                           FileMode.OpenOrCreate,
+                                           FileMode.Append,
                                            FileAccess.Write))
                     {
                         ICryptoTransform desdecrypt = desCryptoProvider.CreateDecryptor();
@@ -166,6 +166,8 @@ namespace InfoCollect
             }
 
             FileInfo[] decrFiles = decryptionfilepath.GetFiles();//список файлов
+            // Parts must stand side by side in name order; Windows lists them so, Mono in the file system's order.
+            Array.Sort(decrFiles, (a, b) => string.CompareOrdinal(a.Name, b.Name));
             string[] sourcefiles = null;//пути фалов для слияния
             List<string> listfiles = new List<string>();//коллекция файлов со сходными именами
 

@@ -11,6 +11,13 @@ namespace InfoCollect
         private string log_filePath;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        private SftpClientSingleton(string remoteIp, int port, string username, string password, string logFilePath)
+        {
+            _sftp = new SftpClient(remoteIp, port, username, password);
+            log_filePath = logFilePath;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public SftpClient GetSftpClient()
         {
             // Reconnects lazily, so callers always receive a connected client even after the link

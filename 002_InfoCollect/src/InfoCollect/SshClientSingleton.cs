@@ -35,6 +35,16 @@ namespace InfoCollect
         private MySshClient _ssh;
         private string log_filePath;
 
+        /// <summary>
+        /// A null ssh means a MySshClient made from the other values.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private SshClientSingleton(string remoteIp, int port, string username, string password, string logFilePath, MySshClient ssh)
+        {
+            _ssh = ssh ?? new MySshClient(remoteIp, port, username, password);
+            log_filePath = logFilePath;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string[] ListDirectory(string remotePath)
         {

@@ -365,7 +365,9 @@ namespace RemoteSync
 							FileStream fileStream = File.OpenWrite(localItem);
 							try
 							{
-								((Renci.SshNet.SftpClient)client).DownloadFile(remoteItem, fileStream);
+								OnTransferStarted(client, null, 0, (int)attributes.Size, relativeName);
+								((Renci.SshNet.SftpClient)client).DownloadFile(remoteItem, fileStream, bytes => OnTransferProgress(client, null, (int)bytes, (int)attributes.Size, relativeName));
+								OnTransferCompleted(client, null, (int)attributes.Size, (int)attributes.Size, relativeName);
 							}
 							finally
 							{
@@ -639,7 +641,7 @@ namespace RemoteSync
 				// the remote shell. Example: O'x becomes 'O'\''x'. A null volume means df runs for
 				// all volumes.
 				string quotedVolume = (volume == null) ? "" : ("'" + ((string)volume).Replace("'", "'\\''") + "'");
-				string output = sshClient.RunCommand("df " + quotedVolume + " | grep '%' |awk '{print $5}' | sed 's/%//g' ").Result;
+				string output = sshClient.RunCommand("df " + quotedVolume + " | grep '[0-9]%' |awk '{print $5}' | sed 's/%//g' ").Result;
 				sshClient.Disconnect();
 				// The pipeline must print exactly one number. Several lines or none make Convert
 				// throw, and the method then returns 0.
@@ -651,6 +653,11 @@ namespace RemoteSync
 				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "無法取得IP磁碟區讀寫狀態;磁碟區名稱：");
 				return result;
 			}
+		}
+
+		private static int Main(string[] args)
+		{
+			return RunCollection(args);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -915,6 +922,7 @@ namespace RemoteSync
 								threads.Add(new System.Threading.Thread(worker.RunTransfer));
 								threads[threads.Count - 1].IsBackground = true;
 								threads[threads.Count - 1].Start();
+								new System.Threading.Thread(worker.MonitorTimeout) { IsBackground = true }.Start();
 								// Busy-waits on the transfer thread and aborts it once the shared
 								// counter or the worker's flag reports a timeout.
 								do
@@ -950,6 +958,7 @@ namespace RemoteSync
 								threads.Add(new System.Threading.Thread(worker2.RunTransfer));
 								threads[threads.Count - 1].IsBackground = true;
 								threads[threads.Count - 1].Start();
+								new System.Threading.Thread(worker2.MonitorTimeout) { IsBackground = true }.Start();
 								do
 								{
 									if (WaitCounter > 15000 || worker2.TimedOut)
