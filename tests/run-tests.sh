@@ -5,7 +5,7 @@
 set -u
 root=$(cd "$(dirname "$0")/.." && pwd)
 run="$root/.testrun"
-rm -rf "$run"; mkdir -p "$run/ftp" "$run/mail"
+rm -rf "$run"; mkdir -p "$run/ftp" "$run/mail/tmp" "$run/mail/new" "$run/mail/cur"
 export MONO_IOMAP=all
 export PATH="$root/stubs/bin:$PATH"
 export TEST_RUN_DIR="$run"
@@ -20,7 +20,7 @@ stop() {
 trap stop EXIT
 
 bash "$root/scripts/local-sshd.sh" start "$run/sshd" "$TEST_SSH_PORT" "$TEST_SSH_USER" "$TEST_SSH_PASSWORD" || exit 1
-/usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -w -d "$run/ftp" -u "$TEST_FTP_USER" -P "$TEST_FTP_PASSWORD" > "$run/ftp.log" 2>&1 &
+/usr/bin/python3 "$root/tests/ftpd.py" 2121 "$run/ftp" "$TEST_FTP_USER" "$TEST_FTP_PASSWORD" > "$run/ftp.log" 2>&1 &
 echo $! > "$run/ftp.pid"
 /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$run/mail" > "$run/smtp.log" 2>&1 &
 echo $! > "$run/smtp.pid"
