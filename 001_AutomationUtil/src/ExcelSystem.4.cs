@@ -93,9 +93,9 @@ namespace AutomationUtil
                         {
                             for (int RowIndex = 0; RowIndex < ArrayData.GetLength(0); RowIndex++)
                             {
-                                // Row and column indices are taken relative to the written range,
-                                // not to the sheet.
-                                entireRange = range.Range[range.Cells[RowIndex, ColIndex], range.Cells[RowIndex, ColIndex]];
+                                // Cells on a range is 1-based and relative to it, so array row
+                                // RowIndex is block row RowIndex + 1.
+                                entireRange = range.Range[range.Cells[RowIndex + 1, ColIndex], range.Cells[RowIndex + 1, ColIndex]];
                                 // Empty cells are skipped. The comparison uses the cell's text
                                 // form, so an ExcludingKey matching that text is left unformatted.
                                 if (entireRange.Value2 != null && entireRange.Value2.ToString() != ExcludingKey)

@@ -51,12 +51,8 @@ namespace Microsoft.Office.Interop.Excel
             object Local = null, object CorruptLoad = null)
         {
             string path = Path.GetFullPath(Filename);
-            XLWorkbook book;
-            using (FileStream fs = File.OpenRead(path))
-            {
-                book = new XLWorkbook(fs);
-            }
-            Workbook wb = new Workbook(book, path);
+            // ClosedXML reads from the stream it was given again when it saves, so it keeps a copy.
+            Workbook wb = new Workbook(new XLWorkbook(new MemoryStream(File.ReadAllBytes(path))), path);
             mOpen.Add(wb);
             return wb;
         }
@@ -112,12 +108,11 @@ namespace Microsoft.Office.Interop.Excel
             if (mFullName == null)
                 throw new InvalidOperationException("the workbook has no file name yet");
             // Written through a stream so the file name's extension is not checked: the content is
-            // xlsx whatever format the name suggests.
-            using (MemoryStream ms = new MemoryStream())
-            {
-                Book.SaveAs(ms);
-                File.WriteAllBytes(mFullName, ms.ToArray());
-            }
+            // xlsx whatever format the name suggests. The stream stays open: ClosedXML reads the
+            // last one it saved to when it saves again.
+            MemoryStream ms = new MemoryStream();
+            Book.SaveAs(ms);
+            File.WriteAllBytes(mFullName, ms.ToArray());
         }
 
         public void SaveAs(object Filename, object FileFormat, object Password, object WriteResPassword, object ReadOnlyRecommended,

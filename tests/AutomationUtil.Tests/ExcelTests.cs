@@ -1,0 +1,115 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using AutomationUtil;
+using ClosedXML.Excel;
+using Xunit;
+
+namespace AutomationUtil.Tests
+{
+    /// <summary>
+    /// ExcelSystem's jobs through the Excel stand-in, on workbooks made and read back with ClosedXML.
+    /// </summary>
+    public class ExcelTests
+    {
+        private static string NewWorkbook(Action<IXLWorksheet> fill)
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
+            using (XLWorkbook book = new XLWorkbook())
+            {
+                IXLWorksheet sheet = book.Worksheets.Add("Data");
+                fill(sheet);
+                book.SaveAs(file);
+            }
+            return file;
+        }
+
+        [Fact]
+        public void WriteArrayDataMarksCheckedCellsAndHidesColumns()
+        {
+            string file = NewWorkbook(s => s.Cell("A1").Value = "title");
+            string[,] data = { { "n1", "ok", "h1" }, { "n2", "bad", "h2" }, { "n3", null, "h3" } };
+
+            ExcelSystem.WriteArrayDataToExcel(file, 1, "B2", data, new[] { 2 }, "ok", Color.Red, new[] { 3 });
+
+            using (XLWorkbook book = new XLWorkbook(file))
+            {
+                IXLWorksheet sheet = book.Worksheet(1);
+                Assert.Equal("n1", sheet.Cell("B2").GetString());
+                Assert.Equal("h3", sheet.Cell("D4").GetString());
+                Assert.False(sheet.Cell("C2").Style.Font.Bold);
+                Assert.True(sheet.Cell("C3").Style.Font.Bold);
+                Assert.Equal(Color.Red.ToArgb(), sheet.Cell("C3").Style.Font.FontColor.Color.ToArgb());
+                Assert.False(sheet.Cell("C4").Style.Font.Bold);
+                Assert.False(sheet.Cell("C1").Style.Font.Bold);
+                Assert.True(sheet.Column("D").IsHidden);
+                Assert.False(sheet.Column("C").IsHidden);
+            }
+        }
+
+        [Fact]
+        public void InsertArrayDataShiftsTheCellsBelowDown()
+        {
+            string file = NewWorkbook(s => { s.Cell("B2").Value = "old"; s.Cell("E2").Value = "beside"; });
+
+            ExcelSystem.InsertArrayDataToExcel(file, 1, "B2", new[,] { { "a", "b" }, { "c", "d" } });
+
+            using (XLWorkbook book = new XLWorkbook(file))
+            {
+                IXLWorksheet sheet = book.Worksheet(1);
+                Assert.Equal("a", sheet.Cell("B2").GetString());
+                Assert.Equal("d", sheet.Cell("C3").GetString());
+                Assert.Equal("old", sheet.Cell("B4").GetString());
+                Assert.Equal("beside", sheet.Cell("E2").GetString());
+            }
+        }
+
+        [Fact]
+        public void InitialTempExcelMakesSummaryAndSheetsThenAddsMissingOnes()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
+
+            ExcelSystem.InitialTempExcel(file, new[] { "HostA", "HostB" }, "A1", new[] { "Name", "Value" });
+            ExcelSystem.InitialTempExcel(file, new[] { "HostA", "HostC" }, "A1", new[] { "Name", "Value" });
+
+            using (XLWorkbook book = new XLWorkbook(file))
+            {
+                Assert.Equal(new[] { "Summary", "HostA", "HostB", "HostC" }, book.Worksheets.Select(w => w.Name).ToArray());
+                Assert.Equal("Name", book.Worksheet("HostB").Cell("A2").GetString());
+                Assert.Equal("Value", book.Worksheet("HostC").Cell("A3").GetString());
+                Assert.True(book.Worksheet("HostA").Cell("A2").Style.Font.Bold);
+                Assert.Equal(XLBorderStyleValues.Thin, book.Worksheet("HostA").Cell("A2").Style.Border.TopBorder);
+                Assert.Equal("HostA", book.Worksheet("Summary").Cell("A2").GetString());
+                Assert.Equal("Name", book.Worksheet("Summary").Cell("B1").GetString());
+            }
+        }
+
+        [Fact]
+        public void ReadOneColumnReadsRowsAndRefusesOneRow()
+        {
+            string file = NewWorkbook(s => { s.Cell("C3").Value = "x"; s.Cell("C4").Value = 5; });
+
+            Assert.Equal(new[] { "x", "5", "" }, ExcelSystem.ReadOneColumn(file, "Data", "C3", 3));
+            Assert.Equal(new[] { "x", "5" }, ExcelSystem.ReadOneColumn(file, (object)1, "C3", 2));
+            Assert.Throws<InvalidCastException>(() => ExcelSystem.ReadOneColumn(file, "Data", "C3", 1));
+        }
+
+        [Fact]
+        public void InsertOneColumnStringDataShiftsTheRowRight()
+        {
+            string file = NewWorkbook(s => { s.Cell("A2").Value = "first"; s.Cell("A5").Value = "below"; });
+
+            ExcelSystem.InsertOneColumnStringDataToExcel(file, "Data", "A1", new[] { "p", "q" });
+
+            using (XLWorkbook book = new XLWorkbook(file))
+            {
+                IXLWorksheet sheet = book.Worksheet(1);
+                Assert.Equal("p", sheet.Cell("A2").GetString());
+                Assert.Equal("q", sheet.Cell("A3").GetString());
+                Assert.Equal("first", sheet.Cell("B2").GetString());
+                Assert.Equal(XLAlignmentHorizontalValues.Right, sheet.Cell("A2").Style.Alignment.Horizontal);
+            }
+        }
+    }
+}
