@@ -111,5 +111,22 @@ namespace AutomationUtil.Tests
                 Assert.Equal(XLAlignmentHorizontalValues.Right, sheet.Cell("A2").Style.Alignment.Horizontal);
             }
         }
+
+        [Fact]
+        public void WriteListStringDataSkipsSkipEntriesAndSavesUnderTheNewName()
+        {
+            string file = NewWorkbook(s => s.Cell("A2").Value = "kept");
+            string newName = Guid.NewGuid().ToString("N") + ".xlsx";
+
+            ExcelSystem.WriteListStringDatatoExcel(file, 1, "A1", new System.Collections.Generic.List<string> { "x", "skip", "z" }, newName);
+
+            using (XLWorkbook book = new XLWorkbook(Path.Combine(Path.GetDirectoryName(file), newName)))
+            {
+                IXLWorksheet sheet = book.Worksheet(1);
+                Assert.Equal("x", sheet.Cell("A1").GetString());
+                Assert.Equal("kept", sheet.Cell("A2").GetString());
+                Assert.Equal("z", sheet.Cell("A3").GetString());
+            }
+        }
     }
 }
