@@ -21,10 +21,8 @@ namespace AutomationUtil
         /// with a trailing "/". ListingText holds the reply's lines.
         /// </summary>
         public FtpDirectory(string ParentDir, string ListingText, string Directory)
+            : this((Directory.Length > 1) ? Directory.TrimEnd('/') : Directory)
         {
-            FullName = (Directory.Length > 1) ? Directory.TrimEnd('/') : Directory;
-            Name = FullName.Substring(FullName.LastIndexOf('/') + 1);
-
             foreach (string line in (ListingText ?? "").Split('\r', '\n'))
             {
                 string name;
