@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -119,7 +120,7 @@ namespace AutomationUtil.Tests
             string file = NewWorkbook(s => s.Cell("A2").Value = "kept");
             string newName = Guid.NewGuid().ToString("N") + ".xlsx";
 
-            ExcelSystem.WriteListStringDatatoExcel(file, 1, "A1", new System.Collections.Generic.List<string> { "x", "skip", "z" }, newName);
+            ExcelSystem.WriteListStringDatatoExcel(file, 1, "A1", new List<string> { "x", "skip", "z" }, newName);
 
             using (XLWorkbook book = new XLWorkbook(Path.Combine(Path.GetDirectoryName(file), newName)))
             {
@@ -129,7 +130,7 @@ namespace AutomationUtil.Tests
                 Assert.Equal("z", sheet.Cell("A3").GetString());
             }
         }
-    
+
         [Fact]
         public void WriteStringDataWritesFortyEntriesDownColumnAAndSavesInPlace()
         {
@@ -153,7 +154,7 @@ namespace AutomationUtil.Tests
         public void ChangeColorMarksZeroAndOneAndLeavesOtherValues()
         {
             string file = NewWorkbook(s => s.Cell("B2").Style.Font.FontColor = XLColor.Blue);
-            var columns = new System.Collections.Generic.List<string[]> { new[] { "0", "1" }, new[] { "1", "x" } };
+            var columns = new List<string[]> { new[] { "0", "1" }, new[] { "1", "x" } };
 
             ExcelSystem.ChangeColorArrayDataToExcel(file, "Data", "A1", columns);
 
@@ -190,7 +191,7 @@ namespace AutomationUtil.Tests
             string small = NewImage(file, "small.png", 20, 10);
             string tall = NewImage(file, "tall.png", 40, 500);
 
-            ExcelSystem.InsertOneColumnImagesToExcel(file, 1, "A1", new System.Collections.Generic.List<string> { "", small, tall });
+            ExcelSystem.InsertOneColumnImagesToExcel(file, 1, "A1", new List<string> { "", small, tall });
 
             Assert.False(File.Exists(small));
             Assert.True(File.Exists(tall));
