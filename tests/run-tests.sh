@@ -20,6 +20,9 @@ stop() {
 trap stop EXIT
 
 bash "$root/scripts/local-sshd.sh" start "$run/sshd" "$TEST_SSH_PORT" "$TEST_SSH_USER" "$TEST_SSH_PASSWORD" || exit 1
+# The remote folders sit in the test account's home, which it reaches whatever folder holds the checkout.
+export TEST_REMOTE_DIR="$(getent passwd "$TEST_SSH_USER" | cut -d: -f6)/remote"
+rm -rf "$TEST_REMOTE_DIR"
 /usr/bin/python3 "$root/tests/ftpd.py" 2121 "$run/ftp" "$TEST_FTP_USER" "$TEST_FTP_PASSWORD" > "$run/ftp.log" 2>&1 &
 echo $! > "$run/ftp.pid"
 /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$run/mail" > "$run/smtp.log" 2>&1 &

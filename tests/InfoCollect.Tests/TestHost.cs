@@ -14,13 +14,14 @@ namespace InfoCollect.Tests
         public static readonly string User = Environment.GetEnvironmentVariable("TEST_SSH_USER") ?? "infotest";
         public static readonly string Password = Environment.GetEnvironmentVariable("TEST_SSH_PASSWORD") ?? "";
         public static readonly string RunDir = Environment.GetEnvironmentVariable("TEST_RUN_DIR") ?? Path.GetTempPath();
+        public static readonly string RemoteDir = Environment.GetEnvironmentVariable("TEST_REMOTE_DIR") ?? Path.Combine(RunDir, "remote");
 
         /// <summary>
         /// A new folder the test account can write, holding the given files (relative path, text).
         /// </summary>
         public static string NewRemoteDir(params string[] files)
         {
-            string dir = Path.Combine(RunDir, "remote", Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(RemoteDir, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             for (int i = 0; i < files.Length; i += 2)
             {
@@ -28,7 +29,7 @@ namespace InfoCollect.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllText(path, files[i + 1]);
             }
-            Process.Start("chmod", "-R 777 " + Path.Combine(RunDir, "remote")).WaitForExit();
+            Process.Start("chmod", "-R 777 " + RemoteDir).WaitForExit();
             return dir;
         }
 
