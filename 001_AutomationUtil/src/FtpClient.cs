@@ -283,7 +283,7 @@ namespace AutomationUtil
             {
                 using (Stream responseStream = response.GetResponseStream())
                 {
-                    using (FileStream writeStream = targetFI.OpenWrite())
+                    using (FileStream writeStream = targetFI.Create())
                     {
                         try
                         {

@@ -36,8 +36,8 @@ namespace AutomationUtil
         }
 
         /// <summary>
-        /// Keys are compared untrimmed and exactly, so "Key = x" does not match "Key". Only the
-        /// text between the first and second '=' is returned, so a value holding '=' is cut short.
+        /// Keys are compared untrimmed and exactly, so "Key = x" does not match "Key". The value is
+        /// all the text after the first '=', so it may itself hold '='.
         /// Returns null when the key is not found.
         /// </summary>
         private string GetINIFileStringBySectionAndKey(String Section, String Key, String Path)
@@ -52,7 +52,7 @@ namespace AutomationUtil
                 for (int index = StartSectionIndex; index < INIData.Length; index++)
                 {
                     if (INIData[index].Split('=')[0] == Key)
-                        return INIData[index].Split('=')[1];
+                        return INIData[index].Split(new char[] { '=' }, 2)[1];
                     else if (INIData[index].StartsWith("["))
                         break;
                 }

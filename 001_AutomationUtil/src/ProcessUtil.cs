@@ -30,9 +30,9 @@ namespace AutomationUtil
             string[] args;
             args = Environment.GetCommandLineArgs();
             int Index;
-            // With no backslash, LastIndexOf gives -1, so Substring(Index + 1) returns the whole
-            // argument.
-            Index = args[0].LastIndexOf("\\");
+            // The name follows the last backslash, or under Mono the last '/'. With neither,
+            // Index is -1, so Substring(Index + 1) returns the whole argument.
+            Index = args[0].LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar });
             if (Index == 0)
             {
                 Index = -1; //it's just me, not dir
@@ -135,11 +135,12 @@ namespace AutomationUtil
             
             if (WaitForExit)
             {
-                // A null Output means the caller does not want the text. It stays null, and
-                // nothing is read before waiting.
+                // The output is always read, so a child that writes much does not block. A null
+                // Output means the caller does not want the text, and it stays null.
+                string text = Proc.StandardOutput.ReadToEnd();
                 if (Output != null)
                 {
-                    Output = Proc.StandardOutput.ReadToEnd();
+                    Output = text;
                 }
 
                 Proc.WaitForExit();
@@ -222,20 +223,20 @@ namespace AutomationUtil
             string[] args;
             args = Environment.GetCommandLineArgs();
             int Index;
-            Index = args[0].LastIndexOf("\\");
-            // If there is no backslash, or it is only at the start, the current directory is used
+            Index = args[0].LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar });
+            // If there is no separator, or it is only at the start, the current directory is used
             // instead of the program's folder.
             if (Index <= 0)
             {
                 return Environment.CurrentDirectory + "\\"; //it's just me, not dir
             }
             string myDir;
-            // Keeping Index + 1 characters includes the final backslash, so the result always ends
-            // with one.
+            // Keeping Index + 1 characters includes the final separator. Where that is '/' (Mono),
+            // it becomes a backslash, so the result always ends with one.
             myDir = args[0].Substring(0, Index + 1);
             if (!myDir.EndsWith("\\"))
             {
-                myDir = myDir + "\\";
+                myDir = args[0].Substring(0, Index) + "\\";
             }
 
             return myDir;

@@ -299,7 +299,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Distance in points from the sheet's left edge to the range.
+        /// Distance in points from the sheet's left edge to the range; hidden columns count 0.
         /// </summary>
         public object Left
         {
@@ -307,13 +307,13 @@ namespace Microsoft.Office.Interop.Excel
             {
                 double points = 0;
                 for (int c = 1; c < C1; c++)
-                    points += (Math.Truncate(Sheet.Column(c).Width * 7 + 5)) * 0.75;
+                    points += Sheet.Column(c).IsHidden ? 0 : (Math.Truncate(Sheet.Column(c).Width * 7 + 5)) * 0.75;
                 return points;
             }
         }
 
         /// <summary>
-        /// Distance in points from the sheet's top edge to the range.
+        /// Distance in points from the sheet's top edge to the range; hidden rows count 0.
         /// </summary>
         public object Top
         {
@@ -321,7 +321,7 @@ namespace Microsoft.Office.Interop.Excel
             {
                 double points = 0;
                 for (int r = 1; r < R1; r++)
-                    points += Sheet.Row(r).Height;
+                    points += Sheet.Row(r).IsHidden ? 0 : Sheet.Row(r).Height;
                 return points;
             }
         }

@@ -59,6 +59,9 @@ namespace AutomationUtil.Tests
             Assert.True(ftp.Download(listed, Path.Combine(local, "down.txt"), false));
             Assert.Equal("12345", File.ReadAllText(Path.Combine(local, "down.txt")));
             Assert.Throws<ApplicationException>(() => ftp.Download(listed, Path.Combine(local, "down.txt"), false));
+            File.WriteAllText(Path.Combine(local, "down.txt"), "ABCDEFGHIJKLMNOP");
+            Assert.True(ftp.Download(listed, Path.Combine(local, "down.txt"), true));
+            Assert.Equal("12345", File.ReadAllText(Path.Combine(local, "down.txt")));
             Assert.False(ftp.FtpDeleteEmptyDirectory(dir));
             Assert.True(ftp.FtpDeleteFile(listed.FullName));
             Assert.True(ftp.FtpDeleteEmptyDirectory(dir));

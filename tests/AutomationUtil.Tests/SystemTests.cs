@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Threading;
 using AutomationUtil;
 using Xunit;
@@ -52,6 +54,13 @@ namespace AutomationUtil.Tests
         }
 
         [Fact]
+        public void FirstIPIsAnIPv4AddressOfThisMachine()
+        {
+            Assert.Contains(NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses),
+                a => a.Address.AddressFamily == AddressFamily.InterNetwork && a.Address.ToString() == NetworkSystem.GetMyFirstIP());
+        }
+
+        [Fact]
         public void CdDriveCommandsReachTheDevice()
         {
             DeviceSystem.OpenDrive("d:");
@@ -68,6 +77,7 @@ namespace AutomationUtil.Tests
             Assert.Equal(3, ProcessUtil.InvokeConsoleProgramAndWait("/bin/sh", "-c \"echo out; exit 3\"", ref output));
             Assert.Equal("out\n", output);
             Assert.Equal(0, ProcessUtil.InvokeConsoleProgramAndWait("/bin/true", ""));
+            Assert.Equal(0, ProcessUtil.InvokeConsoleProgramAndWait("/usr/bin/seq", "1 60000"));
             Assert.Equal(0, ProcessUtil.InvokeAndShowConsoleProgram("/bin/true", "", true));
             ProcessUtil.InvokeConsoleProgram("/bin/sleep", "30", true);
             Thread.Sleep(500);
@@ -80,9 +90,46 @@ namespace AutomationUtil.Tests
         [Fact]
         public void OwnNameAndBuild()
         {
-            Assert.StartsWith(Path.GetDirectoryName(typeof(SystemTests).Assembly.Location), ProcessUtil.GetMyselfDir());
+            string me = Environment.GetCommandLineArgs()[0];
+            Assert.Equal(Path.GetDirectoryName(me) + "\\", ProcessUtil.GetMyselfDir());
+            Assert.Equal(Path.GetFileName(me), ProcessUtil.GetMyselfWithExeName());
             Assert.Contains(ProcessUtil.GetMyselfWithoutExeName(), ProcessUtil.GetMyselfWithExeName());
             Assert.Contains(ProcessUtil.GetBuildString(), ProcessUtil.GetMyNameAndBuildString());
+        }
+
+        [Fact]
+        public void UpdatesItselfFromANewerSourceFolder()
+        {
+            string bin = Path.GetDirectoryName(typeof(SystemTests).Assembly.Location);
+            string installed = FtpTests.LocalTree("data.txt", "old", "settings.user", "mine");
+            string source = FtpTests.LocalTree("data.txt", "new version", "extra.txt", "added", "svn/entries", "x");
+            foreach (string file in new[] { "SelfUpdateProbe.exe", "AutomationUtil.dll" })
+            {
+                File.Copy(Path.Combine(bin, file), Path.Combine(installed, file));
+                File.Copy(Path.Combine(bin, file), Path.Combine(source, file));
+            }
+            string appData = FtpTests.LocalTree();
+            string log = Path.GetTempFileName();
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(installed, "SelfUpdateProbe.exe") + "\"");
+            info.UseShellExecute = false;
+            info.EnvironmentVariables["XDG_DATA_HOME"] = appData;
+            info.EnvironmentVariables["UPDATE_SOURCE"] = source;
+            info.EnvironmentVariables["UPDATE_LOG"] = log;
+            Process.Start(info).WaitForExit();
+            for (int i = 0; i < 600 && File.ReadAllLines(log).Length < 3; i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            string[] runs = File.ReadAllLines(log);
+            Assert.Equal(installed + "\\ True", runs[0]);
+            Assert.EndsWith("_a98fnmgg53209ierdagaer@fdga\\ True", runs[1]);
+            Assert.Equal(installed + "\\ False", runs[2]);
+            Assert.Equal("new version", File.ReadAllText(Path.Combine(installed, "data.txt")));
+            Assert.Equal("added", File.ReadAllText(Path.Combine(installed, "extra.txt")));
+            Assert.Equal("mine", File.ReadAllText(Path.Combine(installed, "settings.user")));
+            Assert.False(Directory.Exists(Path.Combine(installed, "svn")));
+            Assert.Empty(Directory.GetDirectories(appData));
         }
 
         [Fact]

@@ -70,6 +70,7 @@ namespace InfoCollect.Tests
             File.WriteAllText(Path.Combine(dir, "plain.txt"), "some secret text");
 
             EncryptAndDecrypt.EncryptFile(Path.Combine(dir, "plain.txt"), Path.Combine(dir, "cipher.bin"), key);
+            File.WriteAllText(Path.Combine(dir, "back.txt"), "an older text, longer than the plain one");
             EncryptAndDecrypt.DecryptFile(Path.Combine(dir, "cipher.bin"), Path.Combine(dir, "back.txt"), key);
 
             Assert.NotEqual("some secret text", File.ReadAllText(Path.Combine(dir, "cipher.bin")));

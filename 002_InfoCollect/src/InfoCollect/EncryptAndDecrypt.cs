@@ -128,7 +128,7 @@ namespace InfoCollect
                                         FileMode.Open,
                                         FileAccess.Read))
             using (FileStream fsDecrypted = new FileStream(sOutputFilename,
-                                           FileMode.OpenOrCreate,
+                                           FileMode.Create,
                                            FileAccess.Write))
             {
                 ICryptoTransform desdecrypt = desCryptoProvider.CreateDecryptor();
