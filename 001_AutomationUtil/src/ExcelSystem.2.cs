@@ -61,7 +61,7 @@ namespace AutomationUtil
                     }
                     foreach (int col in HiddenColIndex)
                     {
-                        excelarea = excelrange.Range[excelrange.Cells[0, col], excelrange.Cells[0, col]];
+                        excelarea = excelrange.Range[excelrange.Cells[1, col], excelrange.Cells[1, col]];
                         excelarea.Columns.Hidden = true;
                     }
                 }
@@ -75,12 +75,18 @@ namespace AutomationUtil
                     // The workbook is saved and Excel closed even when a step above throws, so
                     // partial writes are kept.
                     excelApp.UserControl = false;
-                    excelWorkbook.Save();
-                    excelWorkbooks.Close();
-                    excelApp.Quit();
-                    excelWorkbooks = null;
-                    excelApp = null;
-                    _CleanExcel(proc);
+                    try
+                    {
+                        if (excelWorkbook != null) excelWorkbook.Save();
+                    }
+                    finally
+                    {
+                        excelWorkbooks.Close();
+                        excelApp.Quit();
+                        excelWorkbooks = null;
+                        excelApp = null;
+                        _CleanExcel(proc);
+                    }
                 }
             }
         }

@@ -151,12 +151,18 @@ namespace AutomationUtil
                 finally
                 {
                     excelApp.UserControl = false;
-                    excelWorkbook.Save();
-                    excelWorkbooks.Close();
-                    excelApp.Quit();
-                    excelWorkbooks = null;
-                    excelApp = null;
-                    _CleanExcel(pExcels);
+                    try
+                    {
+                        if (excelWorkbook != null) excelWorkbook.Save();
+                    }
+                    finally
+                    {
+                        excelWorkbooks.Close();
+                        excelApp.Quit();
+                        excelWorkbooks = null;
+                        excelApp = null;
+                        _CleanExcel(pExcels);
+                    }
                 }
             }
         }
@@ -191,19 +197,24 @@ namespace AutomationUtil
                 // Value2 takes the whole 2-D array in one call. The range was resized to the
                 // array's row and column counts so every element has a cell.
                 excelCellrange.Value2 = ArrayData;
-                System.Console.ReadLine();
 
             }
             catch (Exception ex) { throw ex; }
             finally
             {
                 excelApp.UserControl = false;
-                excelWorkbook.Save();
-                excelWorkbooks.Close();
-                excelApp.Quit();
-                excelWorkbooks = null;
-                excelApp = null;
-                _CleanExcel(pExcels);
+                try
+                {
+                    if (excelWorkbook != null) excelWorkbook.Save();
+                }
+                finally
+                {
+                    excelWorkbooks.Close();
+                    excelApp.Quit();
+                    excelWorkbooks = null;
+                    excelApp = null;
+                    _CleanExcel(pExcels);
+                }
             }
 
         }

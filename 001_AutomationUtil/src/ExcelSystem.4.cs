@@ -111,7 +111,7 @@ namespace AutomationUtil
                     {
                         foreach (int ColIndex in HiddenColIndex)
                         {
-                            entireRange = range.Range[range.Cells[0, ColIndex], range.Cells[0, ColIndex]];
+                            entireRange = range.Range[range.Cells[1, ColIndex], range.Cells[1, ColIndex]];
                             entireRange.Columns.Hidden = true;
                         }
                     }
@@ -127,12 +127,18 @@ namespace AutomationUtil
                     // Runs after a failure too, so whatever was written before the error is still
                     // saved.
                     excelApp.UserControl = false;
-                    workBook.Save();
-                    workBooks.Close();
-                    excelApp.Quit();
-                    workBooks = null;
-                    excelApp = null;
-                    _CleanExcel(apps);
+                    try
+                    {
+                        if (workBook != null) workBook.Save();
+                    }
+                    finally
+                    {
+                        workBooks.Close();
+                        excelApp.Quit();
+                        workBooks = null;
+                        excelApp = null;
+                        _CleanExcel(apps);
+                    }
                 }
             }
         }

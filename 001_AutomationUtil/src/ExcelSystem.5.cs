@@ -373,27 +373,32 @@ namespace AutomationUtil
                         MyApp.UserControl = false;
                     }
 
-                    if (MyBook != null)
+                    try
                     {
-                        // The workbook is saved even when insertion failed, since this runs in
-                        // finally.
-                        MyBook.Save();
+                        if (MyBook != null)
+                        {
+                            // The workbook is saved even when insertion failed, since this runs in
+                            // finally.
+                            MyBook.Save();
+                        }
                     }
-
-                    if (MyBooks != null)
+                    finally
                     {
-                        MyBooks.Close();
-                    }
-                    if (MyApp != null)
-                    {
-                        MyApp.Quit();
-                    }
+                        if (MyBooks != null)
+                        {
+                            MyBooks.Close();
+                        }
+                        if (MyApp != null)
+                        {
+                            MyApp.Quit();
+                        }
 
-                    MyBooks = null;
-                    MyApp = null;
+                        MyBooks = null;
+                        MyApp = null;
 
-                    // Runs after Quit so the instance started here can be cleaned up.
-                    _CleanExcel(processes);
+                        // Runs after Quit so the instance started here can be cleaned up.
+                        _CleanExcel(processes);
+                    }
                 }
             }
         }

@@ -4,6 +4,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Reflection;
+using System.IO;
 
 namespace AutomationUtil
 {
@@ -109,11 +110,11 @@ namespace AutomationUtil
                 // When the target name differs, the workbook is saved under a new name in the same
                 // folder first, so the rows below and the Save in finally go to the new file and
                 // the source file stays unchanged.
-                if (ExcelFile.EndsWith(ExcelNewName) == false)
+                if (Path.GetFileName(ExcelFile.Replace('\\', '/')) != ExcelNewName)
                 {
-                    // xlWorkbookNormal writes the older binary workbook format whatever extension
-                    // ExcelNewName carries.
-                    excelWorkbookRoot.SaveAs(excelWorkbookRoot.Path + @"\" + ExcelNewName, Excel.XlFileFormat.xlWorkbookNormal,
+                    // An ".xlsx" name is written as an Open XML workbook, any other name in the
+                    // older binary workbook format.
+                    excelWorkbookRoot.SaveAs(excelWorkbookRoot.Path + @"\" + ExcelNewName, ExcelNewName.EndsWith(".xlsx") ? Excel.XlFileFormat.xlOpenXMLWorkbook : Excel.XlFileFormat.xlWorkbookNormal,
                                            null, null, false, false, Excel.XlSaveAsAccessMode.xlNoChange,
                                            Excel.XlSaveConflictResolution.xlLocalSessionChanges, false, null, null, false);
                 }
@@ -164,12 +165,18 @@ namespace AutomationUtil
                 excelApp.UserControl = false;
                 // The workbook is saved even when writing failed partway, so the rows written
                 // before the error stay in the file.
-                excelWorkbookRoot.Save();
-                excelWorkbooks.Close();
-                excelApp.Quit();
-                excelWorkbooks = null;
-                excelApp = null;
-                _CleanExcel(procBeforeStart);
+                try
+                {
+                    if (excelWorkbookRoot != null) excelWorkbookRoot.Save();
+                }
+                finally
+                {
+                    excelWorkbooks.Close();
+                    excelApp.Quit();
+                    excelWorkbooks = null;
+                    excelApp = null;
+                    _CleanExcel(procBeforeStart);
+                }
             }
         }
 
@@ -193,12 +200,12 @@ namespace AutomationUtil
             int HiddenWorkseetsNum = 0;
             int[] TmpTableHeaderStartCell = new int[2];
             int[] TmpTableHeaderEndCell = new int[2];
+            Process[] procBeforeStart = null;
 
             try
             {
-                // This snapshot is local to the try block and is not passed to _CleanExcel, so
-                // this method leaves process cleanup to Quit alone.
-                Process[] procBeforeStart = Process.GetProcessesByName("Excel");
+                // The snapshot lets _CleanExcel in finally end only the instance started here.
+                procBeforeStart = Process.GetProcessesByName("Excel");
                 excelApp = (Excel.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
                 excelApp.Visible = false;
                 excelWorkbooks = excelApp.Workbooks;
@@ -213,6 +220,12 @@ namespace AutomationUtil
                 for (int a = 1; a <= SkipNum; a++)
                 {
                     excelWorkbookRoot.Worksheets[a].Visible = Excel.XlSheetVisibility.xlSheetVisible;
+                }
+                // Sheets after the skipped ones that are hidden already count as hidden.
+                for (int k = 1 + SkipNum; k <= excelWorkbookRoot.Worksheets.Count; k++)
+                {
+                    if (excelWorkbookRoot.Worksheets[k].Visible == Excel.XlSheetVisibility.xlSheetHidden)
+                        HiddenWorkseetsNum++;
                 }
                 //从跳过的表之后开始，隐藏不需要测试的表单
                 for (int k = 1 + SkipNum; k <= excelWorkbookRoot.Worksheets.Count; k++)
@@ -259,7 +272,7 @@ namespace AutomationUtil
 
                         // At most Worksheets.Count - 1 sheets are hidden by this method, since
                         // Excel refuses to hide the last visible sheet; sheets hidden before the
-                        // call are not counted in HiddenWorkseetsNum.
+                        // call are counted in HiddenWorkseetsNum too.
                         if ((Pass == true) && ((excelWorkbookRoot.Worksheets.Count - 1) != HiddenWorkseetsNum)) //隐藏的表单数量小于Worksheets-1
                         { 
                             excelWorkbookRoot.Worksheets[k].Visible = Excel.XlSheetVisibility.xlSheetHidden;
@@ -283,11 +296,18 @@ namespace AutomationUtil
             finally
             {
                 excelApp.UserControl = false;
-                excelWorkbookRoot.Save();
-                excelWorkbooks.Close();
-                excelApp.Quit();
-                excelWorkbooks = null;
-                excelApp = null;
+                try
+                {
+                    if (excelWorkbookRoot != null) excelWorkbookRoot.Save();
+                }
+                finally
+                {
+                    excelWorkbooks.Close();
+                    excelApp.Quit();
+                    excelWorkbooks = null;
+                    excelApp = null;
+                    _CleanExcel(procBeforeStart);
+                }
             }
         }
 
@@ -342,12 +362,18 @@ namespace AutomationUtil
             finally
             {
                 excelApp.UserControl = false;
-                excelWorkbookRoot.Save();
-                excelWorkbooks.Close();
-                excelApp.Quit();
-                excelWorkbooks = null;
-                excelApp = null;
-                _CleanExcel(procBeforeStart);
+                try
+                {
+                    if (excelWorkbookRoot != null) excelWorkbookRoot.Save();
+                }
+                finally
+                {
+                    excelWorkbooks.Close();
+                    excelApp.Quit();
+                    excelWorkbooks = null;
+                    excelApp = null;
+                    _CleanExcel(procBeforeStart);
+                }
             }
         }
     }

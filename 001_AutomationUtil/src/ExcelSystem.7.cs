@@ -51,11 +51,11 @@ namespace AutomationUtil
                 ExcelWorksheet = (Microsoft.Office.Interop.Excel.Worksheet)ExcelBook.Worksheets[WorksheetID];
 
 
-                // SaveAs runs only when the file path does not already end with the new name.
+                // SaveAs runs only when the file's own name is not already the new name.
                 // After it, the open workbook is the new file, so the Save in finally writes to
                 // the new name and leaves the source file as it was opened.
-                if (!ExcelFile.EndsWith(ExcelNewName))
-                     ExcelBook.SaveAs(ExcelBook.Path + "\\" + ExcelNewName, Microsoft.Office.Interop.Excel.XlFileFormat.xlWorkbookNormal, Type.Missing, Type.Missing, false, false, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange, Microsoft.Office.Interop.Excel.XlSaveConflictResolution.xlLocalSessionChanges, false, Type.Missing, Type.Missing, false);
+                if (Path.GetFileName(ExcelFile.Replace('\\', '/')) != ExcelNewName)
+                     ExcelBook.SaveAs(ExcelBook.Path + "\\" + ExcelNewName, ExcelNewName.EndsWith(".xlsx") ? Microsoft.Office.Interop.Excel.XlFileFormat.xlOpenXMLWorkbook : Microsoft.Office.Interop.Excel.XlFileFormat.xlWorkbookNormal, Type.Missing, Type.Missing, false, false, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange, Microsoft.Office.Interop.Excel.XlSaveConflictResolution.xlLocalSessionChanges, false, Type.Missing, Type.Missing, false);
                 
                 ExcelRange = ExcelWorksheet.Range[StartCell, StartCell];
                 // Only the first 40 entries are written; any further entries in StringData are
@@ -88,22 +88,28 @@ namespace AutomationUtil
                 // Save comes before Close so that Close finds no unsaved changes and raises no
                 // save prompt in the hidden instance. It runs even after a failure, so a partly
                 // written sheet is still saved.
-                if (ExcelBook != null)
-                    ExcelBook.Save();//會有要求是否存檔的訊息，詢問是否存檔，使用Save()
-                if (ExcelBooks != null)
-                    ExcelBooks.Close();
-                // Quit comes after the workbooks are closed. The process list taken before the
-                // Application was created lets _CleanExcel tell this instance apart from Excel
-                // processes that were already running.
-                if (ExcelApp != null)
-                    ExcelApp.Quit();
-                // Only the local references are cleared here; the processes that are left over are
-                // ended through _CleanExcel.
-                ExcelBooks = null;
-                ExcelApp = null;
+                try
+                {
+                    if (ExcelBook != null)
+                        ExcelBook.Save();//會有要求是否存檔的訊息，詢問是否存檔，使用Save()
+                }
+                finally
+                {
+                    if (ExcelBooks != null)
+                        ExcelBooks.Close();
+                    // Quit comes after the workbooks are closed. The process list taken before the
+                    // Application was created lets _CleanExcel tell this instance apart from Excel
+                    // processes that were already running.
+                    if (ExcelApp != null)
+                        ExcelApp.Quit();
+                    // Only the local references are cleared here; the processes that are left over are
+                    // ended through _CleanExcel.
+                    ExcelBooks = null;
+                    ExcelApp = null;
 
-                //釋放第二次開啟的EXCEL PROCESS
-                _CleanExcel(processes);
+                    //釋放第二次開啟的EXCEL PROCESS
+                    _CleanExcel(processes);
+                }
             }
         }
 
@@ -177,15 +183,21 @@ namespace AutomationUtil
                 //關閉指定excel檔案
                 if (ExcelApp != null)
                     ExcelApp.UserControl = false;
-                if (ExcelBook != null)
-                    ExcelBook.Save();//會有要求是否存檔的訊息，詢問是否存檔，使用Save()
-                if (ExcelBooks != null)
-                    ExcelBooks.Close();
-                if (ExcelApp != null)
-                    ExcelApp.Quit();
-                ExcelBooks = null;
-                ExcelApp = null;
-                _CleanExcel(processes);
+                try
+                {
+                    if (ExcelBook != null)
+                        ExcelBook.Save();//會有要求是否存檔的訊息，詢問是否存檔，使用Save()
+                }
+                finally
+                {
+                    if (ExcelBooks != null)
+                        ExcelBooks.Close();
+                    if (ExcelApp != null)
+                        ExcelApp.Quit();
+                    ExcelBooks = null;
+                    ExcelApp = null;
+                    _CleanExcel(processes);
+                }
             }
         }
 
@@ -266,15 +278,21 @@ namespace AutomationUtil
                 //關閉指定excel檔案
                 if (ExcelApp != null)
                     ExcelApp.UserControl = false;
-                if (ExcelBook != null)
-                    ExcelBook.Save();//會有要求是否存檔的訊息，詢問是否存檔，使用Save()
-                if (ExcelBooks != null)
-                    ExcelBooks.Close();
-                if (ExcelApp != null)
-                    ExcelApp.Quit();
-                ExcelBooks = null;
-                ExcelApp = null;
-                _CleanExcel(processes);
+                try
+                {
+                    if (ExcelBook != null)
+                        ExcelBook.Save();//會有要求是否存檔的訊息，詢問是否存檔，使用Save()
+                }
+                finally
+                {
+                    if (ExcelBooks != null)
+                        ExcelBooks.Close();
+                    if (ExcelApp != null)
+                        ExcelApp.Quit();
+                    ExcelBooks = null;
+                    ExcelApp = null;
+                    _CleanExcel(processes);
+                }
             }
         }
 
@@ -302,8 +320,9 @@ namespace AutomationUtil
                         // Placeholder names share one counter with the failure path below, so they
                         // come out Missing1, Missing2 and so on, in the order they occur, with no
                         // repeats within one call.
-                        worksheet.Name = "Missing" + Convert.ToString(NonameTable);
-                        NonameTable++;
+                        // The counter moves on before the rename, so a failed placeholder is
+                        // not tried again in the catch below.
+                        worksheet.Name = "Missing" + Convert.ToString(NonameTable++);
                     }                    
                 }
                 catch (Exception ex)

@@ -84,7 +84,14 @@ namespace AutomationUtil
             // consistent process list.
             foreach (Process p in psNewOpen)
             {
-                p.Kill();
+                // A process that has exited since the listing needs no Kill.
+                try
+                {
+                    p.Kill();
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
         }
 
@@ -100,6 +107,19 @@ namespace AutomationUtil
                 return InputObj.ToString();
             else
                 return "";
+        }
+
+        /// <summary>
+        /// Excel gives one cell's value as a single object and several cells' values as a 1-based
+        /// object[,]; a single value is returned here as a 1-based 1x1 array.
+        /// </summary>
+        private static object[,] _GetValueArray(object Value)
+        {
+            if (Value is object[,])
+                return (object[,])Value;
+            object[,] valueArray = (object[,])Array.CreateInstance(typeof(object), new int[] { 1, 1 }, new int[] { 1, 1 });
+            valueArray[1, 1] = Value;
+            return valueArray;
         }
 
         /// <summary>
@@ -184,9 +204,9 @@ namespace AutomationUtil
             {
                 //關閉Excel
                 if (xlsApp != null) xlsApp.UserControl = false;
-                // Save runs before Close so the workbook closes without a save prompt that would
-                // block the hidden instance; this applies to reads as well as writes.
-                if (xlsBook != null) xlsBook.Save();
+                // Marked as saved before Close, so the workbook closes without a save prompt that
+                // would block the hidden instance, and the file read is left as it was.
+                if (xlsBook != null) xlsBook.Saved = true;
                 if (xlsAllbooks != null) xlsAllbooks.Close();
                 if (xlsApp != null) xlsApp.Quit();
                 xlsAllbooks = null;
@@ -304,9 +324,9 @@ namespace AutomationUtil
                 // columns from that corner, so no end cell is needed.
                 xlsRange = xlsSheet.get_Range(StartCell, StartCell);
                 xlsRange = xlsRange.get_Resize(RowCount, ColumnCount);
-                // With RowCount and ColumnCount both 1 the value is a single object, not
-                // object[,].
-                valueReadFromRange = (object[,])xlsRange.Value;
+                // With RowCount and ColumnCount both 1 the value is a single object, which
+                // _GetValueArray turns into a 1x1 array.
+                valueReadFromRange = _GetValueArray(xlsRange.Value);
 
                 // The result has exactly the requested size, since the resized range returns the
                 // same dimensions.
@@ -324,7 +344,7 @@ namespace AutomationUtil
             {
                 //關閉Excel
                 if (xlsApp != null) xlsApp.UserControl = false;
-                if (xlsBook != null) xlsBook.Save();
+                if (xlsBook != null) xlsBook.Saved = true;
                 if (xlsWorkBooks != null) xlsWorkBooks.Close();
                 if (xlsApp != null) xlsApp.Quit();
                 xlsWorkBooks = null;
@@ -433,7 +453,7 @@ namespace AutomationUtil
                     //由於WorksheetID為int，所以直接轉int使用default property取得sheet
                     xlsSheet = (Microsoft.Office.Interop.Excel.Worksheet)xlsBook.Worksheets[WorksheetID];
                     xlsRange = xlsSheet.get_Range(StartCell, EndCell);
-                    valueReadFromRange = (object[,])xlsRange.Value;
+                    valueReadFromRange = _GetValueArray(xlsRange.Value);
 
                     // Rows after an early stop stay null in valueArray; the copy into
                     // valueArrayTemp turns them into "".
@@ -498,7 +518,7 @@ namespace AutomationUtil
                     if (xlsApp != null) xlsApp.UserControl = false;
                     // Order matches the other readers: save, close books, quit, then kill new
                     // processes.
-                    if (xlsBook != null) xlsBook.Save();
+                    if (xlsBook != null) xlsBook.Saved = true;
                     if (xlsBooks != null) xlsBooks.Close();
                     if (xlsApp != null) xlsApp.Quit();
                     xlsBooks = null;
@@ -580,7 +600,7 @@ namespace AutomationUtil
                     // block still cleans up.
                     xlsSheet = (Microsoft.Office.Interop.Excel.Worksheet)xlsBook.Worksheets[WorksheetName];
                     xlsRange = xlsSheet.get_Range(StartCell, EndCell);
-                    valueReadFromRange = (object[,])xlsRange.Value;
+                    valueReadFromRange = _GetValueArray(xlsRange.Value);
 
                     valueArray = new string[valueReadFromRange.GetLength(0), valueReadFromRange.GetLength(1)];
                     int_NoOfRow = valueReadFromRange.GetLength(0);
@@ -633,7 +653,7 @@ namespace AutomationUtil
                 {
                     //關閉Excel
                     if (xlsApp != null) xlsApp.UserControl = false;
-                    if (xlsBook != null) xlsBook.Save();
+                    if (xlsBook != null) xlsBook.Saved = true;
                     if (xlsBooks != null) xlsBooks.Close();
                     if (xlsApp != null) xlsApp.Quit();
                     xlsBooks = null;
@@ -797,13 +817,19 @@ namespace AutomationUtil
                     //關閉Excel
                     if (xlsApp != null) xlsApp.UserControl = false;
                     // Save is what keeps the written values, so it must run before Close.
-                    if (xlsBook != null) xlsBook.Save();
-                    if (xlsBooks != null) xlsBooks.Close();
-                    if (xlsApp != null) xlsApp.Quit();
-                    xlsBooks = null;
-                    xlsApp = null;
-                    // Runs last, after Quit, so only the instance started here is ended.
-                    _CleanExcel(originalExcelProcesses);
+                    try
+                    {
+                        if (xlsBook != null) xlsBook.Save();
+                    }
+                    finally
+                    {
+                        if (xlsBooks != null) xlsBooks.Close();
+                        if (xlsApp != null) xlsApp.Quit();
+                        xlsBooks = null;
+                        xlsApp = null;
+                        // Runs last, after Quit, so only the instance started here is ended.
+                        _CleanExcel(originalExcelProcesses);
+                    }
                 }
             }
             

@@ -226,6 +226,7 @@ namespace AutomationUtil
                         }
                         catch (Exception)
                         {
+                            throw;
                         }
                     }
                     finally
@@ -721,7 +722,8 @@ namespace AutomationUtil
                         else
                             target = FtpPath + di.Name;
 
-                        if (ftpDir1 == null)
+                        // A skipped subfolder gets no remote folder; the recursive call skips it.
+                        if (ftpDir1 == null && !FileSystem.CheckIfNameContainsKeys(di.Name, nameKeys))
                         {                                
                             try
                             {
@@ -966,7 +968,8 @@ namespace AutomationUtil
                         }
 
                         target = LocalDir + "\\" + ffd.Name;
-                        if (dirInfo == null)
+                        // A skipped subfolder gets no local folder; the recursive call skips it.
+                        if (dirInfo == null && !FileSystem.CheckIfNameContainsKeys(ffd.Name, nameKeys))
                         {
                             try
                             {
@@ -1097,8 +1100,8 @@ namespace AutomationUtil
                 }
                 else
                 {
-                    URI = Hostname + directory;
-                    _lastDirectory = directory;
+                    URI = Hostname + GetFullPath(directory);
+                    _lastDirectory = GetFullPath(directory);
                 }
 
                 if (_lastDirectory != "" && !_lastDirectory.EndsWith("/"))

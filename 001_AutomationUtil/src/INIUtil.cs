@@ -51,7 +51,7 @@ namespace AutomationUtil
                 // read.
                 for (int index = StartSectionIndex; index < INIData.Length; index++)
                 {
-                    if (INIData[index].Split('=')[0] == Key)
+                    if (INIData[index].StartsWith(Key + "=", StringComparison.Ordinal))
                         return INIData[index].Split(new char[] { '=' }, 2)[1];
                     else if (INIData[index].StartsWith("["))
                         break;

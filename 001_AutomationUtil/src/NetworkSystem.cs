@@ -25,48 +25,49 @@ namespace AutomationUtil
                 string[] sendCc = (EmailCc == null || EmailCc.Length < 1)
                     ? new string[] { } : EmailCc.Split(splits);
 
-                SmtpClient sc = new SmtpClient(EmailServer);
+                using (SmtpClient sc = new SmtpClient(EmailServer))
+                using (MailMessage mMsg = new MailMessage())
+                {
+                    mMsg.From = new MailAddress(EmailFrom);
+                    mMsg.Subject = Subject;
+                    mMsg.Body = Content;
+                    mMsg.IsBodyHtml = UseHtmlFormat;
 
-                MailMessage mMsg = new MailMessage();
-                mMsg.From = new MailAddress(EmailFrom);
-                mMsg.Subject = Subject;
-                mMsg.Body = Content;
-                mMsg.IsBodyHtml = UseHtmlFormat;
-
-                foreach (string str in sendTo)
-                {
-                    if (str != null && str.Length > 0)
-                        mMsg.To.Add(new MailAddress(str));
-                }
-                foreach (string str in sendCc)
-                {
-                    if (str != null && str.Length > 0)
-                        mMsg.CC.Add(new MailAddress(str));
-                }
-                // Missing or blank attachment paths are silently dropped rather than failing the
-                // send.
-                if (AttachedFiles != null)
-                {
-                    foreach (String filename in AttachedFiles)
+                    foreach (string str in sendTo)
                     {
-                        if (filename != null)
+                        if (str != null && str.Length > 0)
+                            mMsg.To.Add(new MailAddress(str));
+                    }
+                    foreach (string str in sendCc)
+                    {
+                        if (str != null && str.Length > 0)
+                            mMsg.CC.Add(new MailAddress(str));
+                    }
+                    // Missing or blank attachment paths are silently dropped rather than failing the
+                    // send.
+                    if (AttachedFiles != null)
+                    {
+                        foreach (String filename in AttachedFiles)
                         {
-                            if (filename.Length > 0)
+                            if (filename != null)
                             {
-                                if (System.IO.File.Exists(filename))
+                                if (filename.Length > 0)
                                 {
-                                    mMsg.Attachments.Add(new Attachment(filename));
+                                    if (System.IO.File.Exists(filename))
+                                    {
+                                        mMsg.Attachments.Add(new Attachment(filename));
+                                    }
                                 }
                             }
                         }
                     }
+                    // Without an Id the message goes out unauthenticated through the given server.
+                    if (Id != null && Id.Length > 0)
+                    {
+                        sc.Credentials = new NetworkCredential(Id, Password);
+                    }
+                    sc.Send(mMsg);
                 }
-                // Without an Id the message goes out unauthenticated through the given server.
-                if (Id != null && Id.Length > 0)
-                {
-                    sc.Credentials = new NetworkCredential(Id, Password);
-                }
-                sc.Send(mMsg);
             }
         }
 
@@ -84,49 +85,51 @@ namespace AutomationUtil
                 string[] sendCc = (EmailCc == null || EmailCc.Length < 1)
                     ? new string[] { } : EmailCc.Split(splits);
 
-                SmtpClient sc = new SmtpClient();
-                MailMessage mMsg = new MailMessage();
-                mMsg.From = new MailAddress(EmailFrom);
-                mMsg.Subject = Subject;
-                mMsg.Body = Content;
-                mMsg.IsBodyHtml = UseHtmlFormat;
+                using (SmtpClient sc = new SmtpClient())
+                using (MailMessage mMsg = new MailMessage())
+                {
+                    mMsg.From = new MailAddress(EmailFrom);
+                    mMsg.Subject = Subject;
+                    mMsg.Body = Content;
+                    mMsg.IsBodyHtml = UseHtmlFormat;
 
-                foreach (string str in sendTo)
-                {
-                    if (str != null && str.Length > 0)
-                        mMsg.To.Add(new MailAddress(str));
-                }
-                foreach (string str in sendCc)
-                {
-                    if (str != null && str.Length > 0)
-                        mMsg.CC.Add(new MailAddress(str));
-                }
-                if (AttachedFiles != null)
-                {
-                    foreach (String filename in AttachedFiles)
+                    foreach (string str in sendTo)
                     {
-                        if (filename != null)
+                        if (str != null && str.Length > 0)
+                            mMsg.To.Add(new MailAddress(str));
+                    }
+                    foreach (string str in sendCc)
+                    {
+                        if (str != null && str.Length > 0)
+                            mMsg.CC.Add(new MailAddress(str));
+                    }
+                    if (AttachedFiles != null)
+                    {
+                        foreach (String filename in AttachedFiles)
                         {
-                            if (filename.Length > 0)
+                            if (filename != null)
                             {
-                                if (System.IO.File.Exists(filename))
+                                if (filename.Length > 0)
                                 {
-                                    mMsg.Attachments.Add(new Attachment(filename));
+                                    if (System.IO.File.Exists(filename))
+                                    {
+                                        mMsg.Attachments.Add(new Attachment(filename));
+                                    }
                                 }
                             }
                         }
                     }
+                    if (Id != null && Id.Length > 0)
+                    {
+                        sc.Credentials = new NetworkCredential(Id, Password);
+                        sc.EnableSsl = true;
+                        // Port 587 is the submission port; the session starts plain and switches to
+                        // TLS because EnableSsl is set.
+                        sc.Port = 587;
+                        sc.Host = "smtp.gmail.com";
+                    }
+                    sc.Send(mMsg);
                 }
-                if (Id != null && Id.Length > 0)
-                {
-                    sc.Credentials = new NetworkCredential(Id, Password);
-                    sc.EnableSsl = true;
-                    // Port 587 is the submission port; the session starts plain and switches to
-                    // TLS because EnableSsl is set.
-                    sc.Port = 587;
-                    sc.Host = "smtp.gmail.com";
-                }
-                sc.Send(mMsg);
             }
         }
 

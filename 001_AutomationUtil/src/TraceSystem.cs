@@ -107,8 +107,8 @@ namespace AutomationUtil
       }
       catch (Exception ex)
       {
+        // A failing listener is reported on the console; the program goes on.
         Console.WriteLine("[TraceSystem:_WriteFuncInfo()] error = " + ex.Message);
-        Environment.Exit(-1); // 20121006: Yes, exit immediately, so that we don't forget fix this potential bug.
       }
     }
 
@@ -154,12 +154,13 @@ namespace AutomationUtil
       set
       {
         mWriteTrace.Enabled = value;
-        // Each true assignment adds another console listener, so setting it twice doubles the
+        // The console listener is named, so setting it twice replaces it instead of doubling the
         // console output.
         if (value)
         {
           Trace.Listeners.Remove("Default"); // Not remove default, Console output will be double.
-          Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+          Trace.Listeners.Remove("Console");
+          Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "Console"));
           Trace.AutoFlush = true;
         }
       }
@@ -175,6 +176,7 @@ namespace AutomationUtil
           if (mMoreListener != null)
           {
             Trace.Listeners.Remove(mMoreListener);
+            mMoreListener.Close();
           }
           mLogFilePath = value;
           mMoreListener = new TextWriterTraceListener(mLogFilePath);

@@ -207,12 +207,18 @@ namespace AutomationUtil
             {
                 // The workbook is saved here whether or not the body succeeded.
                 ExcelApp.UserControl = false;
-                WorkBook.Save();
-                WorkbookS.Close();
-                ExcelApp.Quit();
-                WorkbookS = null;
-                ExcelApp = null;
-                _CleanExcel(PS);
+                try
+                {
+                    if (WorkBook != null) WorkBook.Save();
+                }
+                finally
+                {
+                    WorkbookS.Close();
+                    ExcelApp.Quit();
+                    WorkbookS = null;
+                    ExcelApp = null;
+                    _CleanExcel(PS);
+                }
             }
         }
 
@@ -259,10 +265,10 @@ namespace AutomationUtil
                 }
 
                 Mrg = Worksheet.get_Range(StartCell, StartCell);
-                // RowCount must be at least 2. For a single cell, get_Value returns a scalar
-                // rather than an array, and the cast on the next line fails.
+                // For a single cell, get_Value returns a scalar rather than an array, which
+                // _GetValueArray turns into a 1x1 array.
                 Mrg = Mrg.get_Resize(RowCount, 1);
-                ResultObj = (Object[,])Mrg.get_Value();
+                ResultObj = _GetValueArray(Mrg.get_Value());
                 ResultString = new string[RowCount];
 
                 // Excel returns a 1-based array. For one column, Length equals RowCount, so index
@@ -279,9 +285,9 @@ namespace AutomationUtil
             }
             finally
             {
-                // ReadOneColumn also saves the file, even though it only reads from it.
+                // Marked as saved, so Close raises no prompt and the file read is left as it was.
                 ExcelApp.UserControl = false;
-                WorkBook.Save();
+                if (WorkBook != null) WorkBook.Saved = true;
                 WorkbookS.Close();
                 ExcelApp.Quit();
                 WorkbookS = null;
@@ -390,12 +396,18 @@ namespace AutomationUtil
             finally
             {
                 ExcelApp.UserControl = false;
-                WorkBook.Save();
-                WorkbookS.Close();
-                ExcelApp.Quit();
-                WorkbookS = null;
-                ExcelApp = null;
-                _CleanExcel(PS);
+                try
+                {
+                    if (WorkBook != null) WorkBook.Save();
+                }
+                finally
+                {
+                    WorkbookS.Close();
+                    ExcelApp.Quit();
+                    WorkbookS = null;
+                    ExcelApp = null;
+                    _CleanExcel(PS);
+                }
             }
         }
     }

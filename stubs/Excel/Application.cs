@@ -95,6 +95,8 @@ namespace Microsoft.Office.Interop.Excel
 
         public bool CheckCompatibility { get; set; }
 
+        public bool Saved { get; set; }
+
         /// <summary>
         /// The folder of the workbook's file; empty for a workbook never saved.
         /// </summary>

@@ -47,6 +47,14 @@ namespace AutomationUtil.Tests
                 Assert.True(sheet.Column("D").IsHidden);
                 Assert.False(sheet.Column("C").IsHidden);
             }
+
+            string top = NewWorkbook(s => { });
+            ExcelSystem.WriteArrayDataToExcel(top, 1, "A1", new[,] { { "a", "b" } }, new int[0], "", Color.Red, new[] { 2 });
+            using (XLWorkbook book = new XLWorkbook(top))
+            {
+                Assert.True(book.Worksheet(1).Column("B").IsHidden);
+            }
+            Assert.Throws<FileNotFoundException>(() => ExcelSystem.WriteArrayDataToExcel(top + ".missing", 1, "A1", data, new int[0], "", Color.Red, new int[0]));
         }
 
         [Fact]
@@ -54,7 +62,9 @@ namespace AutomationUtil.Tests
         {
             string file = NewWorkbook(s => { s.Cell("B2").Value = "old"; s.Cell("E2").Value = "beside"; });
 
+            Console.SetIn(new StringReader("typed\n"));
             ExcelSystem.InsertArrayDataToExcel(file, 1, "B2", new[,] { { "a", "b" }, { "c", "d" } });
+            Assert.Equal("typed", Console.In.ReadLine());
 
             using (XLWorkbook book = new XLWorkbook(file))
             {
@@ -88,13 +98,16 @@ namespace AutomationUtil.Tests
         }
 
         [Fact]
-        public void ReadOneColumnReadsRowsAndRefusesOneRow()
+        public void ReadOneColumnReadsOneOrMoreRowsAndLeavesTheFile()
         {
             string file = NewWorkbook(s => { s.Cell("C3").Value = "x"; s.Cell("C4").Value = 5; });
 
             Assert.Equal(new[] { "x", "5", "" }, ExcelSystem.ReadOneColumn(file, "Data", "C3", 3));
+            File.SetLastWriteTimeUtc(file, new DateTime(2020, 1, 1));
             Assert.Equal(new[] { "x", "5" }, ExcelSystem.ReadOneColumn(file, (object)1, "C3", 2));
-            Assert.Throws<InvalidCastException>(() => ExcelSystem.ReadOneColumn(file, "Data", "C3", 1));
+            Assert.Equal(new[] { "x" }, ExcelSystem.ReadOneColumn(file, "Data", "C3", 1));
+            Assert.Equal(new DateTime(2020, 1, 1), File.GetLastWriteTimeUtc(file));
+            Assert.Throws<FileNotFoundException>(() => ExcelSystem.ReadOneColumn(file + ".missing", "Data", "C3", 2));
         }
 
         [Fact]

@@ -54,6 +54,8 @@ namespace AutomationUtil.Tests
             Assert.Equal(5, ftp.GetFileSize(dir + "/up.txt"));
             Assert.True(ftp.FtpRename(dir + "/up.txt", dir + "/renamed.txt"));
             Assert.Equal(new List<string> { "renamed.txt" }, ftp.ListDirectory(dir));
+            Assert.Equal(new List<string> { "renamed.txt" }, ftp.ListDirectory(dir.TrimStart('/')));
+            Assert.ThrowsAny<Exception>(() => ftp.UploadFile(Path.Combine(local, "up.txt"), dir + "/no/such/up.txt"));
             FtpFileInfo listed = ftp.ListDirectoryDetail(dir).GetFiles().Single();
             Assert.Equal(5, listed.Size);
             Assert.True(ftp.Download(listed, Path.Combine(local, "down.txt"), false));
@@ -92,8 +94,7 @@ namespace AutomationUtil.Tests
 
             string remote = Path.Combine(FtpRoot, dir.TrimStart('/'));
             Assert.Equal(new[] { "keep.txt" }, Directory.GetFiles(remote).Select(Path.GetFileName).ToArray());
-            Assert.Equal(new[] { "sub", "svn" }, Directory.GetDirectories(remote).Select(Path.GetFileName).OrderBy(n => n).ToArray());
-            Assert.Empty(Directory.GetFiles(Path.Combine(remote, "svn")));
+            Assert.Equal(new[] { "sub" }, Directory.GetDirectories(remote).Select(Path.GetFileName).ToArray());
             Assert.Equal("y", File.ReadAllText(Path.Combine(remote, "sub", "y.txt")));
         }
 
@@ -102,10 +103,11 @@ namespace AutomationUtil.Tests
         {
             FtpClient ftp = new FtpClient(Host, User, Password);
             string dir = "/" + NewName();
-            ftp.UploadWholeDir(LocalTree("a.txt", "a", "b.tmp", "b", "sub/c.txt", "c"), dir, "", "", 0, false);
+            ftp.UploadWholeDir(LocalTree("a.txt", "a", "b.tmp", "b", "sub/c.txt", "c", "svn/d.txt", "d"), dir, "", "", 0, false);
             string local = LocalTree("extra.txt", "e");
 
-            Assert.True(ftp.DownloadWholeDir(dir, local, "", ".tmp", 0, true));
+            Assert.True(ftp.DownloadWholeDir(dir, local, "svn", ".tmp", 0, true));
+            Assert.False(Directory.Exists(Path.Combine(local, "svn")));
 
             Assert.Equal("a", File.ReadAllText(Path.Combine(local, "a.txt")));
             Assert.Equal("c", File.ReadAllText(Path.Combine(local, "sub", "c.txt")));

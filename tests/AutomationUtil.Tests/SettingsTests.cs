@@ -11,7 +11,7 @@ namespace AutomationUtil.Tests
         public void IniReadValueReadsAKeyOfItsSection()
         {
             string ini = Path.GetTempFileName();
-            File.WriteAllLines(ini, new[] { "[First]", "Key=one", "[Second]", "Key=two", "Other=x", "Conn=Server=db1;User=sa" });
+            File.WriteAllLines(ini, new[] { "[First]", "Key", "Key=one", "[Second]", "Key=two", "Other=x", "Conn=Server=db1;User=sa" });
             INIUtil util = new INIUtil(ini);
 
             Assert.Equal("two", util.IniReadValue("Second", "Key"));

@@ -61,6 +61,27 @@ namespace InfoCollect.Tests
         }
 
         [Fact]
+        public void AHostThatFailsLeavesTheConfiguredPathsToTheNextHost()
+        {
+            string remote = TestHost.NewRemoteDir("a.log", "alpha");
+            Directory.CreateDirectory(Path.Combine(remote, "empty"));
+            string work = TestHost.NewLocalDir();
+            File.WriteAllText(Path.Combine(work, "HOST_LIST"), "127.0.0.1\nlocalhost\n");
+            File.WriteAllText(Path.Combine(work, "PATH_LIST"), remote + "/\n");
+            Directory.CreateDirectory(Path.Combine(work, "out", Day));
+            File.WriteAllText(Path.Combine(work, "out", Day, "InfoCollect_127.0.0.1"), "a file where the first host's folder goes");
+
+            int code = TestHost.RunProgram(TestHost.ProgramCopy(TestHost.Password), work, "-logpath " + work + "/out -dpath Test");
+
+            Assert.Equal(0, code);
+            Assert.False(File.Exists(Path.Combine(work, "out", Day, "InfoCollect_127.0.0.1.zip")));
+            using (ZipFile zip = ZipFile.Read(Path.Combine(work, "out", Day, "InfoCollect_localhost.zip")))
+            {
+                Assert.Contains(remote.TrimStart('/') + "/empty/", zip.EntryFileNames);
+            }
+        }
+
+        [Fact]
         public void WrongPasswordLogsInNowhereAndExitsOne()
         {
             string work = TestHost.NewLocalDir();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -76,6 +77,8 @@ namespace InfoCollect.Tests
             Assert.NotEqual("some secret text", File.ReadAllText(Path.Combine(dir, "cipher.bin")));
             Assert.Equal("some secret text", File.ReadAllText(Path.Combine(dir, "back.txt")));
             Assert.Equal(8, Encoding.ASCII.GetByteCount(EncryptAndDecrypt.GenerateKey()));
+            string keys = string.Concat(Enumerable.Range(0, 50).Select(i => EncryptAndDecrypt.GenerateKey()));
+            Assert.True(keys.Count(c => c == '?') < 40, keys);
         }
 
         [Fact]

@@ -20,11 +20,11 @@ namespace InfoCollect.Tests
         [Fact]
         public void ListsARemoteFolderOverSsh()
         {
-            string remote = TestHost.NewRemoteDir("a.log", "alpha", "sub/b.log", "beta");
+            string remote = TestHost.NewRemoteDir("a.log", "alpha", "sub/b.log", "beta", "passwd.log", "gamma");
 
             string[] listed = SshSyncWorker.ListRemoteFilesForAll(TestHost.Host, TestHost.User, TestHost.Password, TestHost.Port, new object[] { remote, remote + "/missing" });
 
-            Assert.Equal(new[] { remote + "/a.log", remote + "/sub/" }, listed.OrderBy(n => n).ToArray());
+            Assert.Equal(new[] { remote + "/a.log", remote + "/passwd.log", remote + "/sub/" }, listed.OrderBy(n => n, StringComparer.Ordinal).ToArray());
         }
 
         [Fact]

@@ -22,8 +22,14 @@ namespace InfoCollect
             // Create an instance of Symetric Algorithm.Key and IV is generated automatically.
             DESCryptoServiceProvider desCrypto = (DESCryptoServiceProvider)DESCryptoServiceProvider.Create();
 
-            // Use the Automatically generated key for Encryption. 
-            return ASCIIEncoding.ASCII.GetString(desCrypto.Key);
+            // Use the Automatically generated key for Encryption. Each byte keeps its low seven
+            // bits, so the ASCII string gives back the same bytes.
+            byte[] key = desCrypto.Key;
+            for (int i = 0; i < key.Length; i++)
+            {
+                key[i] &= 0x7F;
+            }
+            return ASCIIEncoding.ASCII.GetString(key);
         }
 
         /// <summary>
@@ -91,18 +97,20 @@ namespace InfoCollect
                                            FileMode.Append,
                                            FileAccess.Write))
                     {
-                        ICryptoTransform desdecrypt = desCryptoProvider.CreateDecryptor();
-                        CryptoStream cryptostreamDecr = new CryptoStream(fsread,
+                        using (ICryptoTransform desdecrypt = desCryptoProvider.CreateDecryptor())
+                        using (CryptoStream cryptostreamDecr = new CryptoStream(fsread,
                                                desdecrypt,
-                                               CryptoStreamMode.Read);
-                        int bytesRead;
-                        byte[] fsReadbytearray = new byte[0x1000];
-                        do
+                                               CryptoStreamMode.Read))
                         {
-                            bytesRead = cryptostreamDecr.Read(fsReadbytearray, 0, fsReadbytearray.Length);
-                            fsDecrypted.Write(fsReadbytearray, 0, bytesRead);
+                            int bytesRead;
+                            byte[] fsReadbytearray = new byte[0x1000];
+                            do
+                            {
+                                bytesRead = cryptostreamDecr.Read(fsReadbytearray, 0, fsReadbytearray.Length);
+                                fsDecrypted.Write(fsReadbytearray, 0, bytesRead);
+                            }
+                            while (bytesRead != 0);
                         }
-                        while (bytesRead != 0);
                     }
                 }
             }

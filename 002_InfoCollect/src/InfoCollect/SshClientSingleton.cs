@@ -67,9 +67,9 @@ namespace InfoCollect
             ResultArray = new List<string>();
             for (int i = 0; i < FileListArray.Length; i++)
             {
-                // Only entries whose path contains "passwd" are descended into; every other entry
-                // is returned as is, so recursion depth follows that match alone.
-                if (FileListArray[i].Contains("passwd"))
+                // Only folders (marked "/" by -p) whose path contains "passwd" are descended into;
+                // every other entry, a file ls gives back as its own path too, is returned as is.
+                if (FileListArray[i].Contains("passwd") && FileListArray[i].EndsWith("/"))
                 {
                     ResultArray.AddRange(ListDirectory(FileListArray[i]).ToList());
                 }

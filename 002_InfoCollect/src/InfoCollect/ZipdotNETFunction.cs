@@ -26,9 +26,9 @@ namespace InfoCollect
             }
             catch (Exception exec)
             {
-                // Failures are only written to stderr, so callers cannot tell whether the archive
-                // was written.
+                // Failures are written to stderr and passed on to the caller.
                 Console.Error.WriteLine("Exception during zipping " + exec);
+                throw;
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -51,6 +51,7 @@ namespace InfoCollect
             catch (Exception exec)
             {
                 Console.Error.WriteLine("Exception during zipping " + exec);
+                throw;
             }
         }
     }

@@ -621,8 +621,9 @@ namespace RemoteSync
 				}
 				result = list.ToArray();
 			}
-			catch
+			catch (Exception ex)
 			{
+				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "掃描目錄失敗;錯誤：" + ex.Message);
 				return result;
 			}
 			return result;
@@ -736,10 +737,11 @@ namespace RemoteSync
 								// parts throw, and that lands in the argument catch below.
 								startDate = new DateTime(startValue / 10000, startValue / 100 - startValue / 10000 * 100, startValue - startValue / 100 * 100);
 								endDate = new DateTime(endValue / 10000, endValue / 100 - endValue / 10000 * 100, endValue - endValue / 100 * 100);
-								// Duration() makes the order of the two dates irrelevant. The day
-								// loops below run from 0 to dayCount inclusive, so a range covers
-								// dayCount + 1 days starting at startDate.
+								// Duration() and the earlier date as start make the order of the two
+								// dates irrelevant. The day loops below run from 0 to dayCount
+								// inclusive, so a range covers dayCount + 1 days starting at startDate.
 								dayCount = startDate.Subtract(endDate).Duration().Days;
+								startDate = (startDate < endDate) ? startDate : endDate;
 							}
 							else if (args[i].Trim('-').ToLower() == "d")
 							{
@@ -910,15 +912,14 @@ namespace RemoteSync
 						}
 						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "開始取得遠端下載目錄清單。");
 						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "SSH 取檔清單已排除無法登入主機清單。");
-						// The expanded listing replaces remoteFiles, and that result becomes the
-						// input for the next host.
-						remoteFiles = ListRemoteFilesForAll(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Passowrd, accountProfile.Port, remoteFiles);
+						// Each host expands the configured remoteFiles into its own listing.
+						string[] listedFiles = ListRemoteFilesForAll(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Passowrd, accountProfile.Port, remoteFiles);
 						if (hosts[l].Split(';').Length >= 2)
 						{
 							if (accountProfile.Passowrd != "")
 							{
 								SshSyncWorker worker = new SshSyncWorker();
-								worker.Configure(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Passowrd, accountProfile.Port, remoteFiles, workFolder);
+								worker.Configure(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Passowrd, accountProfile.Port, listedFiles, workFolder);
 								threads.Add(new System.Threading.Thread(worker.RunTransfer));
 								threads[threads.Count - 1].IsBackground = true;
 								threads[threads.Count - 1].Start();
@@ -954,7 +955,7 @@ namespace RemoteSync
 							if (accountProfile.Passowrd != "")
 							{
 								SshSyncWorker worker2 = new SshSyncWorker();
-								worker2.Configure(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Passowrd, accountProfile.Port, remoteFiles, workFolder);
+								worker2.Configure(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Passowrd, accountProfile.Port, listedFiles, workFolder);
 								threads.Add(new System.Threading.Thread(worker2.RunTransfer));
 								threads[threads.Count - 1].IsBackground = true;
 								threads[threads.Count - 1].Start();
