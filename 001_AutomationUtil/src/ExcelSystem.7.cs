@@ -154,8 +154,8 @@ namespace AutomationUtil
 
 
 
-                if (!ExcelFile.EndsWith(ExcelNewName))
-                    ExcelBook.SaveAs(ExcelBook.Path + "\\" + ExcelNewName, Microsoft.Office.Interop.Excel.XlFileFormat.xlWorkbookNormal, Type.Missing, Type.Missing, false, false, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange, Microsoft.Office.Interop.Excel.XlSaveConflictResolution.xlLocalSessionChanges, false, Type.Missing, Type.Missing, false);
+                if (Path.GetFileName(ExcelFile.Replace('\\', '/')) != ExcelNewName)
+                    ExcelBook.SaveAs(ExcelBook.Path + "\\" + ExcelNewName, ExcelNewName.EndsWith(".xlsx") ? Microsoft.Office.Interop.Excel.XlFileFormat.xlOpenXMLWorkbook : Microsoft.Office.Interop.Excel.XlFileFormat.xlWorkbookNormal, Type.Missing, Type.Missing, false, false, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange, Microsoft.Office.Interop.Excel.XlSaveConflictResolution.xlLocalSessionChanges, false, Type.Missing, Type.Missing, false);
 
                 ExcelRange = ExcelWorksheet.Range[StartCell, StartCell];
                 // The column count of the resize follows the list length. A null list fails here,
