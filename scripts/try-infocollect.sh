@@ -5,9 +5,9 @@
 set -u
 root=$(cd "$(dirname "$0")/.." && pwd)
 run="$root/.tryrun"
-out="$root/002_InfoCollect/bin/Debug/net48"
+out="$root/InfoCollect/bin/Debug/net48"
 export MONO_IOMAP=all
-dotnet build "$root/002_InfoCollect/InfoCollect.csproj" -nologo -v q || exit 1
+dotnet build "$root/InfoCollect/InfoCollect.csproj" -nologo -v q || exit 1
 bash "$root/scripts/local-sshd.sh" start "$run/sshd" 2222 infotry 'Try-4-Info' || exit 1
 trap 'bash "$root/scripts/local-sshd.sh" stop "$run/sshd"' EXIT
 
