@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using AutomationUtil;
 
 namespace InfoCollect
@@ -17,7 +16,6 @@ namespace InfoCollect
         /// keys replace the settings. When the verifier cannot log in with the result, Passowrd
         /// is empty.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static AccountProfile GetAccountProfile(string host, string profileKey, IConnectionVerifier verifier)
         {
             AccountProfile profile = new AccountProfile();

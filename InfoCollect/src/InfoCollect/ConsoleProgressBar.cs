@@ -1,7 +1,5 @@
 using System;
 using System.Text;
-using System.Runtime.CompilerServices;
-using System.Threading;
 
 namespace InfoCollect
 {
@@ -14,7 +12,6 @@ namespace InfoCollect
         /// </summary>
         public struct COORD
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public COORD(short x, short y)
             {
                 X = x;
@@ -49,12 +46,10 @@ namespace InfoCollect
         private StringBuilder sb = new StringBuilder();
         private object syncObj = new object();
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetCursorPos(short x, short y)
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string AddDecimalSeparator(int num)
         {
             string numStr = num.ToString();
@@ -70,7 +65,6 @@ namespace InfoCollect
         /// </summary>
         /// <param name="transferredBytes">Сколько байт передано</param>
         /// <param name="totalBytes">Сколько всего байт</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Update(int transferredBytes, int totalBytes, string message)
         {
             int pcnt;
@@ -127,16 +121,12 @@ namespace InfoCollect
         /// <summary>
         /// Проверяет, обновлялся ли прогресс за последние 30 секунд
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsAlive()
         {
             startTime = DateTime.Now;
             bool b;
-            bool lockAcquired = false;
-            try
+            lock (syncObj)
             {
-                Monitor.Enter(syncObj, ref lockAcquired);
-
                 TimeSpan ts = startTime.Subtract(currentTime).Duration();
                 if (ts.TotalSeconds > 30)
                 {
@@ -147,16 +137,10 @@ namespace InfoCollect
                     b = true;
                 }
             }
-            finally
-            {
-                if (lockAcquired)
-                    Monitor.Exit(syncObj);
-            }
 
             return b;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static ConsoleProgressBar()
         {
             startTime = DateTime.Now;

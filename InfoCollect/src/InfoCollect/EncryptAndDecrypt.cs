@@ -4,7 +4,6 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Runtime.InteropServices;
-using System.Runtime.CompilerServices;
 
 namespace InfoCollect
 {
@@ -16,7 +15,6 @@ namespace InfoCollect
         /// <summary>
         /// Метод генерации ключа DES-алгоритма 
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GenerateKey()
         {
             // Create an instance of Symetric Algorithm.Key and IV is generated automatically.
@@ -38,7 +36,6 @@ namespace InfoCollect
         /// <param name="sInputFilename">Путь к файлу для шифрования</param>
         /// <param name="sOutputFilename">Путь к файлу шифра</param>
         /// <param name="sKey">Ключ</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void EncryptFile(string sInputFilename, string sOutputFilename, string sKey)
         {
             using (FileStream fsInput = new FileStream(sInputFilename,
@@ -80,7 +77,6 @@ namespace InfoCollect
         /// <param name="sInputFilename">Путь к зашифрованному файлу</param>
         /// <param name="sOutputFilename">Путь к расшифрованному файлу</param>
         /// <param name="sKey">Ключ</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DecryptFile(string[] sInputFilename, string sOutputFilename, string sKey)
         {
             DESCryptoServiceProvider desCryptoProvider;
@@ -122,7 +118,6 @@ namespace InfoCollect
         /// <param name="sInputFilename">Путь к зашифрованному файлу</param>
         /// <param name="sOutputFilename">Путь к расшифрованному файлу</param>
         /// <param name="sKey">Ключ</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DecryptFile(string sInputFilename, string sOutputFilename, string sKey)
         {
             DESCryptoServiceProvider desCryptoProvider;
@@ -162,7 +157,6 @@ namespace InfoCollect
         /// </summary>
         /// <param name="decryptionfilepath">папка с файлами</param>
         /// <param name="sKey">ключ</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DecryptFileRecursive(DirectoryInfo decryptionfilepath,string sKey)
         {
             //подпапки

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using Renci.SshNet;
 
 namespace InfoCollect
@@ -10,14 +9,12 @@ namespace InfoCollect
         private SftpClient _sftp;
         private string log_filePath;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private SftpClientSingleton(string remoteIp, int port, string username, string password, string logFilePath)
         {
             _sftp = new SftpClient(remoteIp, port, username, password);
             log_filePath = logFilePath;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SftpClient GetSftpClient()
         {
             // Reconnects lazily, so callers always receive a connected client even after the link
@@ -29,7 +26,6 @@ namespace InfoCollect
 
             return _sftp;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static SftpClientSingleton GetInstance(string remoteIp, int port, string username, string password, string logFilePath)
         {
             // Double-checked locking: the volatile field plus the second check under the lock give

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Runtime.CompilerServices;
 using Renci.SshNet;
 using AutomationUtil;
 
@@ -10,18 +9,15 @@ namespace InfoCollect
 {
     public class MySshClient : SshClient
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public MySshClient(string remoteIp, int port, string username, string password) : base(remoteIp, port, username, password)
         {
 
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual void Connect()
         {
             base.Connect();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual string GetCommandResultString(string commandText)
         {
             SshCommand cmd = this.RunCommand(commandText);
@@ -38,14 +34,12 @@ namespace InfoCollect
         /// <summary>
         /// A null ssh means a MySshClient made from the other values.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private SshClientSingleton(string remoteIp, int port, string username, string password, string logFilePath, MySshClient ssh)
         {
             _ssh = ssh ?? new MySshClient(remoteIp, port, username, password);
             log_filePath = logFilePath;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string[] ListDirectory(string remotePath)
         {
             string FileList;
@@ -89,7 +83,6 @@ namespace InfoCollect
             // treats the whole path as one literal argument.
             return "'" + value.Replace("'", "'\\''") + "'";
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string[] GetFullPathsFromLsResult(string remotePath, string lsResult)
         {
             var result = GetDistinctFileNamesFromLsResult(lsResult);
@@ -100,7 +93,6 @@ namespace InfoCollect
             var files = result.Where(o => !o.StartsWith("/")).Select(o => remotePath + (!remotePath.EndsWith("/") ? "/" : "") + o).ToArray();
             return subFolders.Concat<string>(files).ToArray();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IEnumerable<string> GetDistinctFileNamesFromLsResult(string lsResult)
         {
             // Drops blank lines, "total 0" and "dir:" headers; Distinct also collapses repeated
@@ -109,7 +101,6 @@ namespace InfoCollect
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static SshClientSingleton GetInstance(string remoteIp, int port, string username, string password, string logFilePath)
         {
             if (_instance == null)

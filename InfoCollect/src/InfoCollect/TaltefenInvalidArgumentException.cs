@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace InfoCollect
 {
@@ -9,7 +8,6 @@ namespace InfoCollect
     /// </summary>
     public class TaltefenInvalidArgumentException : Exception
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public TaltefenInvalidArgumentException(string message, Exception innerException = null)
            : base(message, innerException)
         {

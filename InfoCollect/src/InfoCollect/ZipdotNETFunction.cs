@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using Ionic.Zip;
 
 namespace InfoCollect
 {
     public class ZipdotNETFunction
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ZipDirectory(string[] args, string Password)
         {
             // args[0] is the source folder and args[1] the archive path; fewer than two entries
@@ -31,7 +29,6 @@ namespace InfoCollect
                 throw;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void UnZipDirectory(string ZipFilePath, string Password)
         {
             try

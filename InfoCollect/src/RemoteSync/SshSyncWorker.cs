@@ -72,7 +72,6 @@ namespace RemoteSync
 			Progress = new InfoCollect.ConsoleProgressBar();
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static void ResolveWorkDir(object baseDir)
 		{
 			try
@@ -143,7 +142,6 @@ namespace RemoteSync
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public void Configure(string host, string account, string password, int port, string[] remotePaths, string localDir)
 		{
 			this.host = host;
@@ -154,7 +152,6 @@ namespace RemoteSync
 			this.localDir = localDir;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public void RunTransfer()
 		{
 			try
@@ -178,7 +175,6 @@ namespace RemoteSync
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public void MonitorTimeout()
 		{
 			System.Threading.Thread.Sleep(15000);
@@ -208,7 +204,6 @@ namespace RemoteSync
 			AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "程式執行時間大於150秒或下載檔案大於150MB，強制終止。");
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static void OnTransferStarted(object sender, object state, int current, int total, object message)
 		{
 			Console.WriteLine();
@@ -216,7 +211,6 @@ namespace RemoteSync
 			Progress.Update(current, total, (string)message);
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static void OnTransferProgress(object sender, object state, int current, int total, object message)
 		{
 			if (Progress != null)
@@ -225,7 +219,6 @@ namespace RemoteSync
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static void OnTransferCompleted(object sender, object state, int current, int total, object message)
 		{
 			if (Progress != null)
@@ -235,7 +228,6 @@ namespace RemoteSync
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static void SyncAllPaths(object host, object account, object password, int port, object remotePaths, object localDir)
 		{
 			// A failure on one configured path is logged and the loop moves on to the next path.
@@ -252,7 +244,6 @@ namespace RemoteSync
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static void DownloadRecursive(object host, object account, object password, int port, object remotePath, object localDir, object client)
 		{
 			try
@@ -403,7 +394,6 @@ namespace RemoteSync
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static void SyncPath(object host, object account, object password, int port, object remotePath, object localDir, object mode)
 		{
 			Renci.SshNet.SftpClient sftpClient = null;
@@ -487,7 +477,6 @@ namespace RemoteSync
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static bool TryConnect(object host, object account, object password, int port)
 		{
 			Renci.SshNet.SftpClient sftpClient = null;
@@ -511,7 +500,6 @@ namespace RemoteSync
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static void LogConnectionError(object error)
 		{
 			if (error is Renci.SshNet.Common.SshAuthenticationException)
@@ -530,7 +518,6 @@ namespace RemoteSync
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static string[] ListRemoteFiles(object host, object account, object password, int port, object remotePath, object client)
 		{
 			string[] result = null;
@@ -594,14 +581,12 @@ namespace RemoteSync
 			return result;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static string[] ListRemoteFilesForHost(object host, object account, object password, int port, object remotePath)
 		{
 			Renci.SshNet.SftpClient client = InfoCollect.SftpClientSingleton.GetInstance((string)host, port, (string)account, (string)password, LogPath).GetSftpClient();
 			return ListRemoteFiles(host, account, password, port, remotePath, client);
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static string[] ListRemoteFilesForAll(object host, object account, object password, int port, object remotePaths)
 		{
 			string[] result = null;
@@ -629,7 +614,6 @@ namespace RemoteSync
 			return result;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static int RunRemoteCommand(object host, object account, object password, int port, object volume)
 		{
 			int result = 0;
@@ -661,7 +645,6 @@ namespace RemoteSync
 			return RunCollection(args);
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static int RunCollection(string[] args)
 		{
 			try
@@ -1055,7 +1038,6 @@ namespace RemoteSync
 
 		private class ConnectionVerifier : InfoCollect.IConnectionVerifier
 		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			bool InfoCollect.IConnectionVerifier.TestConnection(string host, int port, string account, string password)
 			{
 				try
