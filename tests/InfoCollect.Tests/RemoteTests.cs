@@ -22,7 +22,7 @@ namespace InfoCollect.Tests
         {
             string remote = TestHost.NewRemoteDir("a.log", "alpha", "sub/b.log", "beta", "passwd.log", "gamma");
 
-            string[] listed = SshSyncWorker.ListRemoteFilesForAll(TestHost.Host, TestHost.User, TestHost.Password, TestHost.Port, new object[] { remote, remote + "/missing" });
+            string[] listed = SshSyncWorker.ListRemoteFilesForAll(TestHost.Host, TestHost.User, TestHost.Password, TestHost.Port, new[] { remote, remote + "/missing" });
 
             Assert.Equal(new[] { remote + "/a.log", remote + "/passwd.log", remote + "/sub/" }, listed.OrderBy(n => n, StringComparer.Ordinal).ToArray());
         }

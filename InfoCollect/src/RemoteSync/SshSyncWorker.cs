@@ -72,7 +72,7 @@ namespace RemoteSync
 			Progress = new InfoCollect.ConsoleProgressBar();
 		}
 
-		public static void ResolveWorkDir(object baseDir)
+		public static void ResolveWorkDir(string baseDir)
 		{
 			try
 			{
@@ -102,7 +102,7 @@ namespace RemoteSync
 				{
 					// An explicit base folder wins over both the INI settings and the
 					// individual-mode folder.
-					logRoot = (string)baseDir;
+					logRoot = baseDir;
 				}
 				if (logRoot != null)
 				{
@@ -204,60 +204,60 @@ namespace RemoteSync
 			AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "程式執行時間大於150秒或下載檔案大於150MB，強制終止。");
 		}
 
-		private static void OnTransferStarted(object sender, object state, int current, int total, object message)
+		private static void OnTransferStarted(object sender, object state, int current, int total, string message)
 		{
 			Console.WriteLine();
 			Progress = new InfoCollect.ConsoleProgressBar();
-			Progress.Update(current, total, (string)message);
+			Progress.Update(current, total, message);
 		}
 
-		private static void OnTransferProgress(object sender, object state, int current, int total, object message)
+		private static void OnTransferProgress(object sender, object state, int current, int total, string message)
 		{
 			if (Progress != null)
 			{
-				Progress.Update(current, total, (string)message);
+				Progress.Update(current, total, message);
 			}
 		}
 
-		private static void OnTransferCompleted(object sender, object state, int current, int total, object message)
+		private static void OnTransferCompleted(object sender, object state, int current, int total, string message)
 		{
 			if (Progress != null)
 			{
-				Progress.Update(current, total, (string)message);
+				Progress.Update(current, total, message);
 				Progress = null;
 			}
 		}
 
-		public static void SyncAllPaths(object host, object account, object password, int port, object remotePaths, object localDir)
+		public static void SyncAllPaths(string host, string account, string password, int port, string[] remotePaths, string localDir)
 		{
 			// A failure on one configured path is logged and the loop moves on to the next path.
-			for (int i = 0; i < ((Array)remotePaths).Length; i++)
+			for (int i = 0; i < remotePaths.Length; i++)
 			{
 				try
 				{
-					SyncPath(host, account, password, port, ((object[])remotePaths)[i], localDir, "");
+					SyncPath(host, account, password, port, remotePaths[i], localDir, "");
 				}
 				catch
 				{
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "sFTP目錄無可下載檔案;目錄：" + ((string)((object[])remotePaths)[i]).Replace("//", "/"), Verbose);
+					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "sFTP目錄無可下載檔案;目錄：" + remotePaths[i].Replace("//", "/"), Verbose);
 				}
 			}
 		}
 
-		public static void DownloadRecursive(object host, object account, object password, int port, object remotePath, object localDir, object client)
+		public static void DownloadRecursive(string host, string account, string password, int port, string remotePath, string localDir, SftpClient client)
 		{
 			try
 			{
 				// The shared client replaces whatever client was passed in, so the argument only
 				// matters for type here.
-				client = InfoCollect.SftpClientSingleton.GetInstance((string)host, port, (string)account, (string)password, LogPath).GetSftpClient();
-				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "開始掃描下載檔案目錄;目錄：" + ((string)remotePath).Replace("//", "/"), Verbose);
+				client = InfoCollect.SftpClientSingleton.GetInstance(host, port, account, password, LogPath).GetSftpClient();
+				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "開始掃描下載檔案目錄;目錄：" + remotePath.Replace("//", "/"), Verbose);
 				string[] files = ListRemoteFiles(host, account, password, port, remotePath, client);
 				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "取得下載檔案數量：", Verbose);
 				// Builds the parent of remotePath so each listed full name can be cut back to a
 				// name relative to it. Example: "/a/b/c" gives parentPath "/a/b", and "/a/b/"
 				// (split into a, b, "") also gives "/a/b".
-				string trimmedPath = ((string)remotePath).TrimStart('/');
+				string trimmedPath = remotePath.TrimStart('/');
 				string[] segments = trimmedPath.Split('/');
 				string parentPath = "";
 				for (int i = 0; i < segments.Length - 1; i++)
@@ -277,23 +277,23 @@ namespace RemoteSync
 					string remoteItem = parentPath + "/" + relativeName;
 					// Colons and commas become underscores so remote names stay usable as local
 					// file names.
-					string localItem = (string)localDir + "/" + relativeName.Replace(':', '_').Replace(',', '_').Replace("//", "/");
+					string localItem = localDir + "/" + relativeName.Replace(':', '_').Replace(',', '_').Replace("//", "/");
 					// Both paths get one trailing separator before the prefix test, so "C:\a" does
 					// not count as inside "C:\ab". Entries whose resolved path leaves localDir are
 					// skipped, not downloaded.
-					if (!IsWithinFolder((string)localDir, localItem))
+					if (!IsWithinFolder(localDir, localItem))
 					{
 						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "本地下載路徑超出下載目錄;目錄：" + remoteItem, Verbose);
 						continue;
 					}
 					// A dropped connection ends this folder's loop rather than throwing, so the
 					// remaining entries here are silently left out.
-					if (!((Renci.SshNet.BaseClient)client).IsConnected)
+					if (!client.IsConnected)
 					{
 						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "sFTP斷線;重新連線");
 						break;
 					}
-					Renci.SshNet.Sftp.SftpFileAttributes attributes = ((Renci.SshNet.SftpClient)client).GetAttributes(remoteItem);
+					Renci.SshNet.Sftp.SftpFileAttributes attributes = client.GetAttributes(remoteItem);
 					// This skip test runs after GetAttributes, so a failure to stat one of these
 					// names still throws first.
 					switch (relativeName ?? "")
@@ -315,7 +315,7 @@ namespace RemoteSync
 						try
 						{
 							AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "遠端sFTP服務器目錄掃描成功;目錄：", Verbose);
-							entries = ((Renci.SshNet.SftpClient)client).ListDirectory(remoteItem).ToList();
+							entries = client.ListDirectory(remoteItem).ToList();
 							AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "下載檔案數量：", Verbose);
 						}
 						catch
@@ -357,7 +357,7 @@ namespace RemoteSync
 							try
 							{
 								OnTransferStarted(client, null, 0, (int)attributes.Size, relativeName);
-								((Renci.SshNet.SftpClient)client).DownloadFile(remoteItem, fileStream, bytes => OnTransferProgress(client, null, (int)bytes, (int)attributes.Size, relativeName));
+								client.DownloadFile(remoteItem, fileStream, bytes => OnTransferProgress(client, null, (int)bytes, (int)attributes.Size, relativeName));
 								OnTransferCompleted(client, null, (int)attributes.Size, (int)attributes.Size, relativeName);
 							}
 							finally
@@ -394,13 +394,13 @@ namespace RemoteSync
 			}
 		}
 
-		public static void SyncPath(object host, object account, object password, int port, object remotePath, object localDir, object mode)
+		public static void SyncPath(string host, string account, string password, int port, string remotePath, string localDir, string mode)
 		{
 			Renci.SshNet.SftpClient sftpClient = null;
 			try
 			{
-				sftpClient = InfoCollect.SftpClientSingleton.GetInstance((string)host, port, (string)account, (string)password, LogPath).GetSftpClient();
-				string[] parts = ((string)remotePath).Split(';');
+				sftpClient = InfoCollect.SftpClientSingleton.GetInstance(host, port, account, password, LogPath).GetSftpClient();
+				string[] parts = remotePath.Split(';');
 				string trimmedStart = parts[0].TrimStart('/');
 				string trimmedPath = trimmedStart.TrimEnd('/');
 				string[] segments = trimmedPath.Split('/');
@@ -409,7 +409,7 @@ namespace RemoteSync
 				// the last segment is treated as the item itself. Example: "/a/b/" gives depth 2
 				// and "/a/b" gives depth 1.
 				depth = ((!parts[0].EndsWith("/")) ? (segments.Length - 1) : segments.Length);
-				string targetDir = (string)localDir + Delimiter;
+				string targetDir = localDir + Delimiter;
 				if (parts.Length >= 2)
 				{
 					if (parts[1].ToLower() == "folder" && segments.Length > 1)
@@ -444,12 +444,12 @@ namespace RemoteSync
 				}
 				// Mode "file" uploads localDir to the remote path and returns. SyncAllPaths always
 				// passes "", which means download.
-				if (((string)mode).ToLower() == "file")
+				if (mode.ToLower() == "file")
 				{
-					FileStream fileStream = File.OpenRead((string)localDir);
+					FileStream fileStream = File.OpenRead(localDir);
 					try
 					{
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "開始上傳檔案至遠端sFTP目錄;本端目錄：" + (string)localDir);
+						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "開始上傳檔案至遠端sFTP目錄;本端目錄：" + localDir);
 						sftpClient.UploadFile(fileStream, parts[0], true);
 						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "上傳檔案至遠端sFTP目錄成功;遠端目錄：");
 						return;
@@ -463,11 +463,11 @@ namespace RemoteSync
 				{
 					Directory.CreateDirectory(targetDir);
 				}
-				DirectoryInfo directoryInfo = new DirectoryInfo((string)localDir);
+				DirectoryInfo directoryInfo = new DirectoryInfo(localDir);
 				// Marks the local download root hidden before filling it.
 				if ((directoryInfo.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden)
 				{
-					File.SetAttributes((string)localDir, directoryInfo.Attributes | FileAttributes.Hidden);
+					File.SetAttributes(localDir, directoryInfo.Attributes | FileAttributes.Hidden);
 				}
 				DownloadRecursive(host, account, password, port, parts[0], targetDir, null);
 			}
@@ -477,12 +477,12 @@ namespace RemoteSync
 			}
 		}
 
-		public static bool TryConnect(object host, object account, object password, int port)
+		public static bool TryConnect(string host, string account, string password, int port)
 		{
 			Renci.SshNet.SftpClient sftpClient = null;
 			try
 			{
-				sftpClient = new Renci.SshNet.SftpClient((string)host, port, (string)account, (string)password);
+				sftpClient = new Renci.SshNet.SftpClient(host, port, account, password);
 				// Bounds each SFTP operation of the connect test at 30 seconds.
 				sftpClient.OperationTimeout = TimeSpan.FromSeconds(30.0);
 				sftpClient.Connect();
@@ -500,25 +500,25 @@ namespace RemoteSync
 			}
 		}
 
-		public static void LogConnectionError(object error)
+		public static void LogConnectionError(Exception error)
 		{
 			if (error is Renci.SshNet.Common.SshAuthenticationException)
 			{
 				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "IP 位置，登入失敗;IP=");
-				throw (Exception)error;
+				throw error;
 			}
 			if (error is SocketException || error is Renci.SshNet.Common.SshConnectionException)
 			{
 				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "IP 不存在;IP=");
-				throw (Exception)error;
+				throw error;
 			}
 			if (error is IOException)
 			{
-				throw (Exception)error;
+				throw error;
 			}
 		}
 
-		public static string[] ListRemoteFiles(object host, object account, object password, int port, object remotePath, object client)
+		public static string[] ListRemoteFiles(string host, string account, string password, int port, string remotePath, SftpClient client)
 		{
 			string[] result = null;
 			string osName = Environment.GetEnvironmentVariable("OS");
@@ -535,9 +535,9 @@ namespace RemoteSync
 				// trailing "/" so later code keeps the child segment.
 				if (osName == "Windows_NT")
 				{
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "REMOTE目錄讀取;目錄=" + (string)remotePath);
-					entries = ((Renci.SshNet.SftpClient)client).ListDirectory((string)remotePath).ToList();
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "LocalHost目錄讀取;目錄=" + (string)remotePath);
+					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "REMOTE目錄讀取;目錄=" + remotePath);
+					entries = client.ListDirectory(remotePath).ToList();
+					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "LocalHost目錄讀取;目錄=" + remotePath);
 					for (int i = 0; i < entries.Count; i++)
 					{
 						switch (entries[i].Name)
@@ -564,38 +564,38 @@ namespace RemoteSync
 				}
 				else if (osName == "")
 				{
-					result = InfoCollect.SshClientSingleton.GetInstance((string)host, port, (string)account, (string)password, LogPath).ListDirectory((string)remotePath);
+					result = InfoCollect.SshClientSingleton.GetInstance(host, port, account, password, LogPath).ListDirectory(remotePath);
 				}
 			}
 			catch (Exception ex)
 			{
-				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "掃描目錄失敗;作業系統:" + osName + ",錯誤：" + ex.Message + "掃描目錄=" + ((string)remotePath ?? ""), Verbose);
+				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "掃描目錄失敗;作業系統:" + osName + ",錯誤：" + ex.Message + "掃描目錄=" + (remotePath ?? ""), Verbose);
 				// On any listing error the path itself is returned as a single item, so this catch
 				// never yields null. Null is returned only when OS is set to something other than
 				// Windows_NT.
-				result = new string[1]
+				result = new string[]
 				{
-					(string)remotePath
+					remotePath
 				};
 			}
 			return result;
 		}
 
-		public static string[] ListRemoteFilesForHost(object host, object account, object password, int port, object remotePath)
+		public static string[] ListRemoteFilesForHost(string host, string account, string password, int port, string remotePath)
 		{
-			Renci.SshNet.SftpClient client = InfoCollect.SftpClientSingleton.GetInstance((string)host, port, (string)account, (string)password, LogPath).GetSftpClient();
+			Renci.SshNet.SftpClient client = InfoCollect.SftpClientSingleton.GetInstance(host, port, account, password, LogPath).GetSftpClient();
 			return ListRemoteFiles(host, account, password, port, remotePath, client);
 		}
 
-		public static string[] ListRemoteFilesForAll(object host, object account, object password, int port, object remotePaths)
+		public static string[] ListRemoteFilesForAll(string host, string account, string password, int port, string[] remotePaths)
 		{
 			string[] result = null;
 			List<string> list = new List<string>();
 			try
 			{
-				for (int i = 0; i < ((Array)remotePaths).Length; i++)
+				for (int i = 0; i < remotePaths.Length; i++)
 				{
-					string[] files = ListRemoteFilesForHost(host, account, password, port, ((object[])remotePaths)[i]);
+					string[] files = ListRemoteFilesForHost(host, account, password, port, remotePaths[i]);
 					if (files != null)
 					{
 						for (int j = 0; j < files.Length; j++)
@@ -614,18 +614,18 @@ namespace RemoteSync
 			return result;
 		}
 
-		public static int RunRemoteCommand(object host, object account, object password, int port, object volume)
+		public static int RunRemoteCommand(string host, string account, string password, int port, string volume)
 		{
 			int result = 0;
 			// Opens its own SSH connection per call rather than using the shared clients.
-			Renci.SshNet.SshClient sshClient = new Renci.SshNet.SshClient((string)host, port, (string)account, (string)password);
+			Renci.SshNet.SshClient sshClient = new Renci.SshNet.SshClient(host, port, account, password);
 			try
 			{
 				sshClient.Connect();
 				// Wraps the volume in single quotes and turns each embedded quote into '\'' for
 				// the remote shell. Example: O'x becomes 'O'\''x'. A null volume means df runs for
 				// all volumes.
-				string quotedVolume = (volume == null) ? "" : ("'" + ((string)volume).Replace("'", "'\\''") + "'");
+				string quotedVolume = (volume == null) ? "" : ("'" + volume.Replace("'", "'\\''") + "'");
 				string output = sshClient.RunCommand("df " + quotedVolume + " | grep '[0-9]%' |awk '{print $5}' | sed 's/%//g' ").Result;
 				sshClient.Disconnect();
 				// The pipeline must print exactly one number. Several lines or none make Convert
