@@ -1,12 +1,14 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Reflection;
 using System.Net.Sockets;
 using Renci.SshNet;
 using Renci.SshNet.Common;
+using Renci.SshNet.Sftp;
 using AutomationUtil;
 using InfoCollect;
 
@@ -26,7 +28,7 @@ namespace RemoteSync
 
 		public static string SubFolder;
 
-		public static Renci.SshNet.SshClient SharedSshClient;
+		public static SshClient SharedSshClient;
 
 		public static string DateStamp;
 
@@ -50,9 +52,9 @@ namespace RemoteSync
 
 		public static int WaitCounter;
 
-		public static Renci.SshNet.SftpClient SftpSession;
+		public static SftpClient SftpSession;
 
-		public static InfoCollect.ConsoleProgressBar Progress;
+		public static ConsoleProgressBar Progress;
 
 		static SshSyncWorker()
 		{
@@ -69,7 +71,7 @@ namespace RemoteSync
 			SubFolder = "Setting";
 			Verbose = false;
 			SftpSession = null;
-			Progress = new InfoCollect.ConsoleProgressBar();
+			Progress = new ConsoleProgressBar();
 		}
 
 		public static void ResolveWorkDir(string baseDir)
@@ -79,7 +81,7 @@ namespace RemoteSync
 				string logRoot = null;
 				try
 				{
-					AutomationUtil.INIUtil iniUtil = new AutomationUtil.INIUtil(IniPath);
+					INIUtil iniUtil = new INIUtil(IniPath);
 					BaseFolder = iniUtil.IniReadValue("Config", "LogParentFolder");
 					SubFolder = iniUtil.IniReadValue("Config", "LogChildFolder");
 				}
@@ -91,7 +93,7 @@ namespace RemoteSync
 				{
 					if (InfoCollect.Properties.Settings.Default.IsIndividualMode)
 					{
-						logRoot = AutomationUtil.ProcessUtil.GetMyselfDir();
+						logRoot = ProcessUtil.GetMyselfDir();
 					}
 					else
 					{
@@ -130,7 +132,7 @@ namespace RemoteSync
 						}
 						catch
 						{
-							AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "無詳細執行 Log 寫入權限;Log=" + WorkDir);
+							LogSystem.WriteLogLine(LogPath, TraceLevel.Error, "無詳細執行 Log 寫入權限;Log=" + WorkDir);
 						}
 					}
 					Console.WriteLine("詳細執行 Log 產生於：" + WorkDir);
@@ -157,7 +159,7 @@ namespace RemoteSync
 			try
 			{
 				SyncAllPaths(host, account, password, port, remotePaths, localDir);
-				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "~~客戶端sFTP取檔-執行成功~~");
+				LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "~~客戶端sFTP取檔-執行成功~~");
 				Succeeded = true;
 			}
 			catch (Exception ex)
@@ -170,14 +172,14 @@ namespace RemoteSync
 				}
 				else
 				{
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "~~客戶端sFTP取檔-執行失敗~~;原因：" + ex.Message.ToString());
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "~~客戶端sFTP取檔-執行失敗~~;原因：" + ex.Message.ToString());
 				}
 			}
 		}
 
 		public void MonitorTimeout()
 		{
-			System.Threading.Thread.Sleep(15000);
+			Thread.Sleep(15000);
 			while (!Succeeded)
 			{
 				if (Progress != null)
@@ -193,7 +195,7 @@ namespace RemoteSync
 					}
 				}
 				WaitCounter++;
-				System.Threading.Thread.Sleep(1);
+				Thread.Sleep(1);
 				if (WaitCounter > 15000)
 				{
 					TimedOut = true;
@@ -201,13 +203,13 @@ namespace RemoteSync
 				}
 			}
 			// This line is logged whenever the loop exits, including after success.
-			AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "程式執行時間大於150秒或下載檔案大於150MB，強制終止。");
+			LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "程式執行時間大於150秒或下載檔案大於150MB，強制終止。");
 		}
 
 		private static void OnTransferStarted(object sender, object state, int current, int total, string message)
 		{
 			Console.WriteLine();
-			Progress = new InfoCollect.ConsoleProgressBar();
+			Progress = new ConsoleProgressBar();
 			Progress.Update(current, total, message);
 		}
 
@@ -239,7 +241,7 @@ namespace RemoteSync
 				}
 				catch
 				{
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "sFTP目錄無可下載檔案;目錄：" + remotePaths[i].Replace("//", "/"), Verbose);
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "sFTP目錄無可下載檔案;目錄：" + remotePaths[i].Replace("//", "/"), Verbose);
 				}
 			}
 		}
@@ -250,10 +252,10 @@ namespace RemoteSync
 			{
 				// The shared client replaces whatever client was passed in, so the argument only
 				// matters for type here.
-				client = InfoCollect.SftpClientSingleton.GetInstance(host, port, account, password, LogPath).GetSftpClient();
-				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "開始掃描下載檔案目錄;目錄：" + remotePath.Replace("//", "/"), Verbose);
+				client = SftpClientSingleton.GetInstance(host, port, account, password, LogPath).GetSftpClient();
+				LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "開始掃描下載檔案目錄;目錄：" + remotePath.Replace("//", "/"), Verbose);
 				string[] files = ListRemoteFiles(host, account, password, port, remotePath, client);
-				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "取得下載檔案數量：", Verbose);
+				LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "取得下載檔案數量：", Verbose);
 				// Builds the parent of remotePath so each listed full name can be cut back to a
 				// name relative to it. Example: "/a/b/c" gives parentPath "/a/b", and "/a/b/"
 				// (split into a, b, "") also gives "/a/b".
@@ -283,17 +285,17 @@ namespace RemoteSync
 					// skipped, not downloaded.
 					if (!IsWithinFolder(localDir, localItem))
 					{
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "本地下載路徑超出下載目錄;目錄：" + remoteItem, Verbose);
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "本地下載路徑超出下載目錄;目錄：" + remoteItem, Verbose);
 						continue;
 					}
 					// A dropped connection ends this folder's loop rather than throwing, so the
 					// remaining entries here are silently left out.
 					if (!client.IsConnected)
 					{
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "sFTP斷線;重新連線");
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Error, "sFTP斷線;重新連線");
 						break;
 					}
-					Renci.SshNet.Sftp.SftpFileAttributes attributes = client.GetAttributes(remoteItem);
+					SftpFileAttributes attributes = client.GetAttributes(remoteItem);
 					// This skip test runs after GetAttributes, so a failure to stat one of these
 					// names still throws first.
 					switch (relativeName ?? "")
@@ -311,16 +313,16 @@ namespace RemoteSync
 					}
 					if (attributes.IsDirectory)
 					{
-						List<Renci.SshNet.Sftp.SftpFile> entries = null;
+						List<SftpFile> entries = null;
 						try
 						{
-							AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "遠端sFTP服務器目錄掃描成功;目錄：", Verbose);
+							LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "遠端sFTP服務器目錄掃描成功;目錄：", Verbose);
 							entries = client.ListDirectory(remoteItem).ToList();
-							AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "下載檔案數量：", Verbose);
+							LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "下載檔案數量：", Verbose);
 						}
 						catch
 						{
-							AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "遠端sFTP服務器目錄掃描失敗;目錄：" + remoteItem, Verbose);
+							LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "遠端sFTP服務器目錄掃描失敗;目錄：" + remoteItem, Verbose);
 							continue;
 						}
 						// Empty or unlistable remote folders produce no local folder.
@@ -339,18 +341,18 @@ namespace RemoteSync
 								// Rethrows authentication, connection and IO errors, aborting the
 								// whole path. Any other error only skips this entry.
 								LogConnectionError(createError);
-								AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "本地下載目錄創建失敗;目錄：" + localItem + createError.Message.ToString(), Verbose);
+								LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "本地下載目錄創建失敗;目錄：" + localItem + createError.Message.ToString(), Verbose);
 								continue;
 							}
 						}
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "開始遞迴下載檔案;目錄：" + remoteItem, Verbose);
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "開始遞迴下載檔案;目錄：" + remoteItem, Verbose);
 						DownloadRecursive(host, account, password, port, remoteItem, localItem, client);
 					}
 					else
 					{
 						try
 						{
-							AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "遠端sFTP服務器開始下載檔案;目錄：" + relativeName.Replace("//", "/"));
+							LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "遠端sFTP服務器開始下載檔案;目錄：" + relativeName.Replace("//", "/"));
 							// OpenWrite does not truncate, so a shorter new file over an older one
 							// keeps the old tail bytes.
 							FileStream fileStream = File.OpenWrite(localItem);
@@ -364,12 +366,12 @@ namespace RemoteSync
 							{
 								fileStream?.Dispose();
 							}
-							AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "遠端sFTP服務器下載檔案成功;目錄：");
+							LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "遠端sFTP服務器下載檔案成功;目錄：");
 						}
 						catch (Exception downloadError)
 						{
 							LogConnectionError(downloadError);
-							AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "遠端sFTP服務器下載檔案失敗;目錄：" + remoteItem, Verbose);
+							LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "遠端sFTP服務器下載檔案失敗;目錄：" + remoteItem, Verbose);
 						}
 					}
 				}
@@ -396,10 +398,10 @@ namespace RemoteSync
 
 		public static void SyncPath(string host, string account, string password, int port, string remotePath, string localDir, string mode)
 		{
-			Renci.SshNet.SftpClient sftpClient = null;
+			SftpClient sftpClient = null;
 			try
 			{
-				sftpClient = InfoCollect.SftpClientSingleton.GetInstance(host, port, account, password, LogPath).GetSftpClient();
+				sftpClient = SftpClientSingleton.GetInstance(host, port, account, password, LogPath).GetSftpClient();
 				string[] parts = remotePath.Split(';');
 				string trimmedStart = parts[0].TrimStart('/');
 				string trimmedPath = trimmedStart.TrimEnd('/');
@@ -428,7 +430,7 @@ namespace RemoteSync
 					}
 					else
 					{
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "參數異常，非完整目錄結構；");
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "參數異常，非完整目錄結構；");
 					}
 				}
 				else if (segments.Length > 1)
@@ -440,7 +442,7 @@ namespace RemoteSync
 				}
 				else
 				{
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "參數異常，非完整目錄結構；");
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "參數異常，非完整目錄結構；");
 				}
 				// Mode "file" uploads localDir to the remote path and returns. SyncAllPaths always
 				// passes "", which means download.
@@ -449,9 +451,9 @@ namespace RemoteSync
 					FileStream fileStream = File.OpenRead(localDir);
 					try
 					{
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "開始上傳檔案至遠端sFTP目錄;本端目錄：" + localDir);
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "開始上傳檔案至遠端sFTP目錄;本端目錄：" + localDir);
 						sftpClient.UploadFile(fileStream, parts[0], true);
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "上傳檔案至遠端sFTP目錄成功;遠端目錄：");
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "上傳檔案至遠端sFTP目錄成功;遠端目錄：");
 						return;
 					}
 					finally
@@ -479,10 +481,10 @@ namespace RemoteSync
 
 		public static bool TryConnect(string host, string account, string password, int port)
 		{
-			Renci.SshNet.SftpClient sftpClient = null;
+			SftpClient sftpClient = null;
 			try
 			{
-				sftpClient = new Renci.SshNet.SftpClient(host, port, account, password);
+				sftpClient = new SftpClient(host, port, account, password);
 				// Bounds each SFTP operation of the connect test at 30 seconds.
 				sftpClient.OperationTimeout = TimeSpan.FromSeconds(30.0);
 				sftpClient.Connect();
@@ -502,14 +504,14 @@ namespace RemoteSync
 
 		public static void LogConnectionError(Exception error)
 		{
-			if (error is Renci.SshNet.Common.SshAuthenticationException)
+			if (error is SshAuthenticationException)
 			{
-				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "IP 位置，登入失敗;IP=");
+				LogSystem.WriteLogLine(LogPath, TraceLevel.Error, "IP 位置，登入失敗;IP=");
 				throw error;
 			}
-			if (error is SocketException || error is Renci.SshNet.Common.SshConnectionException)
+			if (error is SocketException || error is SshConnectionException)
 			{
-				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "IP 不存在;IP=");
+				LogSystem.WriteLogLine(LogPath, TraceLevel.Error, "IP 不存在;IP=");
 				throw error;
 			}
 			if (error is IOException)
@@ -523,7 +525,7 @@ namespace RemoteSync
 			string[] result = null;
 			string osName = Environment.GetEnvironmentVariable("OS");
 			List<string> list = new List<string>();
-			List<Renci.SshNet.Sftp.SftpFile> entries = new List<Renci.SshNet.Sftp.SftpFile>();
+			List<SftpFile> entries = new List<SftpFile>();
 			try
 			{
 				if (osName == null)
@@ -535,9 +537,9 @@ namespace RemoteSync
 				// trailing "/" so later code keeps the child segment.
 				if (osName == "Windows_NT")
 				{
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "REMOTE目錄讀取;目錄=" + remotePath);
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "REMOTE目錄讀取;目錄=" + remotePath);
 					entries = client.ListDirectory(remotePath).ToList();
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "LocalHost目錄讀取;目錄=" + remotePath);
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "LocalHost目錄讀取;目錄=" + remotePath);
 					for (int i = 0; i < entries.Count; i++)
 					{
 						switch (entries[i].Name)
@@ -564,12 +566,12 @@ namespace RemoteSync
 				}
 				else if (osName == "")
 				{
-					result = InfoCollect.SshClientSingleton.GetInstance(host, port, account, password, LogPath).ListDirectory(remotePath);
+					result = SshClientSingleton.GetInstance(host, port, account, password, LogPath).ListDirectory(remotePath);
 				}
 			}
 			catch (Exception ex)
 			{
-				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "掃描目錄失敗;作業系統:" + osName + ",錯誤：" + ex.Message + "掃描目錄=" + (remotePath ?? ""), Verbose);
+				LogSystem.WriteLogLine(LogPath, TraceLevel.Error, "掃描目錄失敗;作業系統:" + osName + ",錯誤：" + ex.Message + "掃描目錄=" + (remotePath ?? ""), Verbose);
 				// On any listing error the path itself is returned as a single item, so this catch
 				// never yields null. Null is returned only when OS is set to something other than
 				// Windows_NT.
@@ -583,7 +585,7 @@ namespace RemoteSync
 
 		public static string[] ListRemoteFilesForHost(string host, string account, string password, int port, string remotePath)
 		{
-			Renci.SshNet.SftpClient client = InfoCollect.SftpClientSingleton.GetInstance(host, port, account, password, LogPath).GetSftpClient();
+			SftpClient client = SftpClientSingleton.GetInstance(host, port, account, password, LogPath).GetSftpClient();
 			return ListRemoteFiles(host, account, password, port, remotePath, client);
 		}
 
@@ -608,7 +610,7 @@ namespace RemoteSync
 			}
 			catch (Exception ex)
 			{
-				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "掃描目錄失敗;錯誤：" + ex.Message);
+				LogSystem.WriteLogLine(LogPath, TraceLevel.Error, "掃描目錄失敗;錯誤：" + ex.Message);
 				return result;
 			}
 			return result;
@@ -618,7 +620,7 @@ namespace RemoteSync
 		{
 			int result = 0;
 			// Opens its own SSH connection per call rather than using the shared clients.
-			Renci.SshNet.SshClient sshClient = new Renci.SshNet.SshClient(host, port, account, password);
+			SshClient sshClient = new SshClient(host, port, account, password);
 			try
 			{
 				sshClient.Connect();
@@ -635,7 +637,7 @@ namespace RemoteSync
 			catch
 			{
 				sshClient.Disconnect();
-				AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "無法取得IP磁碟區讀寫狀態;磁碟區名稱：");
+				LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "無法取得IP磁碟區讀寫狀態;磁碟區名稱：");
 				return result;
 			}
 		}
@@ -742,7 +744,7 @@ namespace RemoteSync
 				}
 				catch
 				{
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "請檢查指令參數格式[;DBList;DeviceName;frequency;-D YYYYMMDD;-DD int;-R int;-Rdate int:int;-Shift int]");
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Error, "請檢查指令參數格式[;DBList;DeviceName;frequency;-D YYYYMMDD;-DD int;-R int;-Rdate int:int;-Shift int]");
 				}
 				string hostListFile = "HOST_LIST";
 				string pathListFile = "PATH_LIST";
@@ -757,18 +759,18 @@ namespace RemoteSync
 					// The list files are read relative to the current directory. Each line is a
 					// host, optionally followed by ";" and more fields.
 					hosts = File.ReadAllLines(hostListFile);
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "開始讀取指定目錄檔案。");
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "開始讀取指定目錄檔案。");
 				}
 				catch
 				{
 					hosts = defaultHosts.ToArray();
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "讀取本機預設檔案。");
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "讀取本機預設檔案。");
 				}
 				int failedCount = 0;
 				string[] checkResult = null;
 				// The account profile is resolved once from the first host and then reused for
 				// every host.
-				InfoCollect.AccountProfile accountProfile = InfoCollect.AccountProfile.GetAccountProfile(hosts[0].Split(';')[0], profileKey, new ConnectionVerifier());
+				AccountProfile accountProfile = AccountProfile.GetAccountProfile(hosts[0].Split(';')[0], profileKey, new ConnectionVerifier());
 				for (int k = 0; k < hosts.Length; k++)
 				{
 					try
@@ -786,24 +788,24 @@ namespace RemoteSync
 					}
 					catch (Exception ex)
 					{
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "登入檢查;IP=" + hosts[k].Split(';')[0] + " 登入檢查失敗;原因是" + ex.Message.ToString());
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Error, "登入檢查;IP=" + hosts[k].Split(';')[0] + " 登入檢查失敗;原因是" + ex.Message.ToString());
 						failedCount++;
 					}
 				}
 				// Exit code 1 means not a single host passed the login check.
 				if (failedCount == hosts.Length)
 				{
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Error, "登入檢查均失敗,請檢查網路連線是否異常。");
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Error, "登入檢查均失敗,請檢查網路連線是否異常。");
 					return 1;
 				}
 				try
 				{
 					remoteFiles = File.ReadAllLines(pathListFile);
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "讀取遠端目錄清單檔案。");
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "讀取遠端目錄清單檔案。");
 				}
 				catch
 				{
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "遠端目錄清單檔案不存在，使用預設目錄清單。");
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "遠端目錄清單檔案不存在，使用預設目錄清單。");
 					defaultPaths = new List<string>
 					{
 						"/DEFAULT_PATH_01",
@@ -848,25 +850,25 @@ namespace RemoteSync
 						}
 					}
 					remoteFiles = defaultPaths.ToArray();
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "預設目錄清單設定完成。");
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "預設目錄清單設定完成。");
 				}
 				try
 				{
 					File.ReadAllLines(localConfigFile);
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "讀取本機設定檔案。");
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "讀取本機設定檔案。");
 				}
 				catch
 				{
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "本機設定檔案不存在。");
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "本機設定檔案不存在。");
 				}
 				try
 				{
 					File.ReadAllLines(fileCheckFile);
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "讀取檔案檢查設定。");
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "讀取檔案檢查設定。");
 				}
 				catch
 				{
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "檔案檢查設定不存在。");
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "檔案檢查設定不存在。");
 				}
 				// Only reachable hosts are processed, unless none were recorded.
 				if (reachableHosts.Count != 0)
@@ -877,9 +879,9 @@ namespace RemoteSync
 				{
 					try
 					{
-						List<System.Threading.Thread> threads = new List<System.Threading.Thread>();
+						List<Thread> threads = new List<Thread>();
 						workFolder = Path.Combine(WorkDir, folderPrefix + "_" + hosts[l]);
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "建立本次下載暫存目錄。");
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "建立本次下載暫存目錄。");
 						// Clears what a previous run left for this host so the zip holds only this
 						// run's files.
 						if (Directory.Exists(workFolder))
@@ -890,11 +892,11 @@ namespace RemoteSync
 							}
 							catch
 							{
-								AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "暫存目錄刪除失敗。");
+								LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "暫存目錄刪除失敗。");
 							}
 						}
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "開始取得遠端下載目錄清單。");
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "SSH 取檔清單已排除無法登入主機清單。");
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "開始取得遠端下載目錄清單。");
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "SSH 取檔清單已排除無法登入主機清單。");
 						// Each host expands the configured remoteFiles into its own listing.
 						string[] listedFiles = ListRemoteFilesForAll(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Passowrd, accountProfile.Port, remoteFiles);
 						if (hosts[l].Split(';').Length >= 2)
@@ -903,10 +905,10 @@ namespace RemoteSync
 							{
 								SshSyncWorker worker = new SshSyncWorker();
 								worker.Configure(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Passowrd, accountProfile.Port, listedFiles, workFolder);
-								threads.Add(new System.Threading.Thread(worker.RunTransfer));
+								threads.Add(new Thread(worker.RunTransfer));
 								threads[threads.Count - 1].IsBackground = true;
 								threads[threads.Count - 1].Start();
-								new System.Threading.Thread(worker.MonitorTimeout) { IsBackground = true }.Start();
+								new Thread(worker.MonitorTimeout) { IsBackground = true }.Start();
 								// Busy-waits on the transfer thread and aborts it once the shared
 								// counter or the worker's flag reports a timeout.
 								do
@@ -929,7 +931,7 @@ namespace RemoteSync
 							}
 							else
 							{
-								AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "主機密碼異常;密碼未設定。");
+								LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "主機密碼異常;密碼未設定。");
 								continue;
 							}
 						}
@@ -939,10 +941,10 @@ namespace RemoteSync
 							{
 								SshSyncWorker worker2 = new SshSyncWorker();
 								worker2.Configure(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Passowrd, accountProfile.Port, listedFiles, workFolder);
-								threads.Add(new System.Threading.Thread(worker2.RunTransfer));
+								threads.Add(new Thread(worker2.RunTransfer));
 								threads[threads.Count - 1].IsBackground = true;
 								threads[threads.Count - 1].Start();
-								new System.Threading.Thread(worker2.MonitorTimeout) { IsBackground = true }.Start();
+								new Thread(worker2.MonitorTimeout) { IsBackground = true }.Start();
 								do
 								{
 									if (WaitCounter > 15000 || worker2.TimedOut)
@@ -954,44 +956,44 @@ namespace RemoteSync
 								threads[threads.Count - 1].Abort();
 								if (WaitCounter > 15000 || worker2.TimedOut)
 								{
-									AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "下載檔案過大，或傳輸時間超過15秒，暫停執行15秒，等待網路頻寬等待線程逾時。");
-									System.Threading.Thread.Sleep(10000);
+									LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "下載檔案過大，或傳輸時間超過15秒，暫停執行15秒，等待網路頻寬等待線程逾時。");
+									Thread.Sleep(10000);
 									continue;
 								}
 								// Only this branch skips zipping when the transfer did not report
 								// success.
 								if (!worker2.Succeeded)
 								{
-									AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "sFTP下載檔案失敗，本批次不進行反復下載，遇到網路斷線原因保留檔案。");
+									LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "sFTP下載檔案失敗，本批次不進行反復下載，遇到網路斷線原因保留檔案。");
 									continue;
 								}
 							}
 							else
 							{
-								AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "主機密碼未設定，略過此主機。");
+								LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "主機密碼未設定，略過此主機。");
 								continue;
 							}
 						}
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "壓縮本次下載檔案目錄;");
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "壓縮本次下載檔案目錄;");
 						// The work folder is zipped beside itself as "<folder>.zip", and then the
 						// folder is removed.
-						InfoCollect.ZipdotNETFunction.ZipDirectory(new string[2]
+						ZipdotNETFunction.ZipDirectory(new string[2]
 						{
 							workFolder,
 							workFolder + ".zip"
 						}, "");
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, ".NET 壓縮成功。");
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, ".NET 壓縮成功。");
 						try
 						{
 							if (Directory.Exists(workFolder))
 							{
 								Directory.Delete(workFolder, true);
-								AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "清除暫存已下載檔案。");
+								LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "清除暫存已下載檔案。");
 							}
 						}
 						catch
 						{
-							AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "目錄使用異常。");
+							LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "目錄使用異常。");
 						}
 						// Returns 0 after the first host that is zipped; later hosts are not
 						// processed.
@@ -1004,14 +1006,14 @@ namespace RemoteSync
 							if (Directory.Exists(workFolder))
 							{
 								Directory.Delete(workFolder, true);
-								AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "清除暫存已下載檔案。");
+								LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "清除暫存已下載檔案。");
 							}
 						}
 						catch
 						{
-							AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "目錄使用異常。");
+							LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "目錄使用異常。");
 						}
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "下載主機檔案遇到異常;IP=" + hosts[l].Split(';')[0] + ";原因：" + ex3.Message.ToString());
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "下載主機檔案遇到異常;IP=" + hosts[l].Split(';')[0] + ";原因：" + ex3.Message.ToString());
 					}
 				}
 				try
@@ -1019,12 +1021,12 @@ namespace RemoteSync
 					if (Directory.Exists(workFolder))
 					{
 						Directory.Delete(workFolder, true);
-						AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "清除暫存已下載檔案。");
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "清除暫存已下載檔案。");
 					}
 				}
 				catch (Exception ex4)
 				{
-					AutomationUtil.LogSystem.WriteLogLine(LogPath, System.Diagnostics.TraceLevel.Info, "目錄使用異常。原因：" + ex4.Message.ToString());
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "目錄使用異常。原因：" + ex4.Message.ToString());
 				}
 				// Reaching here means no host completed, so the exit code is 1.
 				return 1;
@@ -1036,9 +1038,9 @@ namespace RemoteSync
 			}
 		}
 
-		private class ConnectionVerifier : InfoCollect.IConnectionVerifier
+		private class ConnectionVerifier : IConnectionVerifier
 		{
-			bool InfoCollect.IConnectionVerifier.TestConnection(string host, int port, string account, string password)
+			bool IConnectionVerifier.TestConnection(string host, int port, string account, string password)
 			{
 				try
 				{
