@@ -168,11 +168,11 @@ namespace RemoteSync
 				// itself be unwritable.
 				if (ex is IOException)
 				{
-					Console.WriteLine("~~客戶端sFTP取檔-執行失敗~~" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ";原因：" + ex.Message.ToString());
+					Console.WriteLine("~~客戶端sFTP取檔-執行失敗~~" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ";原因：" + ex.Message);
 				}
 				else
 				{
-					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "~~客戶端sFTP取檔-執行失敗~~;原因：" + ex.Message.ToString());
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "~~客戶端sFTP取檔-執行失敗~~;原因：" + ex.Message);
 				}
 			}
 		}
@@ -341,7 +341,7 @@ namespace RemoteSync
 								// Rethrows authentication, connection and IO errors, aborting the
 								// whole path. Any other error only skips this entry.
 								LogConnectionError(createError);
-								LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "本地下載目錄創建失敗;目錄：" + localItem + createError.Message.ToString(), Verbose);
+								LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "本地下載目錄創建失敗;目錄：" + localItem + createError.Message, Verbose);
 								continue;
 							}
 						}
@@ -776,7 +776,7 @@ namespace RemoteSync
 					try
 					{
 						// A host counts as reachable when listing /BAK/ returns a non-null result.
-						checkResult = ListRemoteFilesForHost(hosts[k].Split(';')[0], accountProfile.Account, accountProfile.Passowrd, accountProfile.Port, "/BAK/");
+						checkResult = ListRemoteFilesForHost(hosts[k].Split(';')[0], accountProfile.Account, accountProfile.Password, accountProfile.Port, "/BAK/");
 						if (checkResult == null)
 						{
 							failedCount++;
@@ -788,7 +788,7 @@ namespace RemoteSync
 					}
 					catch (Exception ex)
 					{
-						LogSystem.WriteLogLine(LogPath, TraceLevel.Error, "登入檢查;IP=" + hosts[k].Split(';')[0] + " 登入檢查失敗;原因是" + ex.Message.ToString());
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Error, "登入檢查;IP=" + hosts[k].Split(';')[0] + " 登入檢查失敗;原因是" + ex.Message);
 						failedCount++;
 					}
 				}
@@ -843,10 +843,10 @@ namespace RemoteSync
 					}
 					else
 					{
-						for (int day2 = 0; day2 <= dayCount; day2++)
+						for (int day = 0; day <= dayCount; day++)
 						{
-							DateTime date2 = startDate.AddDays(day2);
-							defaultPaths.Add("/DAILY_PATH_B/" + date2.ToString("yyyyMMdd"));
+							DateTime date = startDate.AddDays(day);
+							defaultPaths.Add("/DAILY_PATH_B/" + date.ToString("yyyyMMdd"));
 						}
 					}
 					remoteFiles = defaultPaths.ToArray();
@@ -898,13 +898,13 @@ namespace RemoteSync
 						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "開始取得遠端下載目錄清單。");
 						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "SSH 取檔清單已排除無法登入主機清單。");
 						// Each host expands the configured remoteFiles into its own listing.
-						string[] listedFiles = ListRemoteFilesForAll(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Passowrd, accountProfile.Port, remoteFiles);
+						string[] listedFiles = ListRemoteFilesForAll(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Password, accountProfile.Port, remoteFiles);
 						if (hosts[l].Split(';').Length >= 2)
 						{
-							if (accountProfile.Passowrd != "")
+							if (accountProfile.Password != "")
 							{
 								SshSyncWorker worker = new SshSyncWorker();
-								worker.Configure(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Passowrd, accountProfile.Port, listedFiles, workFolder);
+								worker.Configure(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Password, accountProfile.Port, listedFiles, workFolder);
 								threads.Add(new Thread(worker.RunTransfer));
 								threads[threads.Count - 1].IsBackground = true;
 								threads[threads.Count - 1].Start();
@@ -937,24 +937,24 @@ namespace RemoteSync
 						}
 						else
 						{
-							if (accountProfile.Passowrd != "")
+							if (accountProfile.Password != "")
 							{
-								SshSyncWorker worker2 = new SshSyncWorker();
-								worker2.Configure(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Passowrd, accountProfile.Port, listedFiles, workFolder);
-								threads.Add(new Thread(worker2.RunTransfer));
+								SshSyncWorker worker = new SshSyncWorker();
+								worker.Configure(hosts[l].Split(';')[0], accountProfile.Account, accountProfile.Password, accountProfile.Port, listedFiles, workFolder);
+								threads.Add(new Thread(worker.RunTransfer));
 								threads[threads.Count - 1].IsBackground = true;
 								threads[threads.Count - 1].Start();
-								new Thread(worker2.MonitorTimeout) { IsBackground = true }.Start();
+								new Thread(worker.MonitorTimeout) { IsBackground = true }.Start();
 								do
 								{
-									if (WaitCounter > 15000 || worker2.TimedOut)
+									if (WaitCounter > 15000 || worker.TimedOut)
 									{
 										threads[threads.Count - 1].Abort();
 									}
 								}
 								while (threads[threads.Count - 1].IsAlive);
 								threads[threads.Count - 1].Abort();
-								if (WaitCounter > 15000 || worker2.TimedOut)
+								if (WaitCounter > 15000 || worker.TimedOut)
 								{
 									LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "下載檔案過大，或傳輸時間超過15秒，暫停執行15秒，等待網路頻寬等待線程逾時。");
 									Thread.Sleep(10000);
@@ -962,7 +962,7 @@ namespace RemoteSync
 								}
 								// Only this branch skips zipping when the transfer did not report
 								// success.
-								if (!worker2.Succeeded)
+								if (!worker.Succeeded)
 								{
 									LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "sFTP下載檔案失敗，本批次不進行反復下載，遇到網路斷線原因保留檔案。");
 									continue;
@@ -977,7 +977,7 @@ namespace RemoteSync
 						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "壓縮本次下載檔案目錄;");
 						// The work folder is zipped beside itself as "<folder>.zip", and then the
 						// folder is removed.
-						ZipdotNETFunction.ZipDirectory(new string[2]
+						ZipdotNETFunction.ZipDirectory(new string[]
 						{
 							workFolder,
 							workFolder + ".zip"
@@ -999,7 +999,7 @@ namespace RemoteSync
 						// processed.
 						return 0;
 					}
-					catch (Exception ex3)
+					catch (Exception ex)
 					{
 						try
 						{
@@ -1013,7 +1013,7 @@ namespace RemoteSync
 						{
 							LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "目錄使用異常。");
 						}
-						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "下載主機檔案遇到異常;IP=" + hosts[l].Split(';')[0] + ";原因：" + ex3.Message.ToString());
+						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "下載主機檔案遇到異常;IP=" + hosts[l].Split(';')[0] + ";原因：" + ex.Message);
 					}
 				}
 				try
@@ -1024,16 +1024,16 @@ namespace RemoteSync
 						LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "清除暫存已下載檔案。");
 					}
 				}
-				catch (Exception ex4)
+				catch (Exception ex)
 				{
-					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "目錄使用異常。原因：" + ex4.Message.ToString());
+					LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "目錄使用異常。原因：" + ex.Message);
 				}
 				// Reaching here means no host completed, so the exit code is 1.
 				return 1;
 			}
-			catch (Exception ex5)
+			catch (Exception ex)
 			{
-				Console.WriteLine(ex5.Message.ToString());
+				Console.WriteLine(ex.Message);
 				return 1;
 			}
 		}
