@@ -250,8 +250,7 @@ namespace RemoteSync
 		{
 			try
 			{
-				// The shared client replaces whatever client was passed in, so the argument only
-				// matters for type here.
+				// The shared client replaces whatever client was passed in.
 				client = SftpClientSingleton.GetInstance(host, port, account, password, LogPath).GetSftpClient();
 				LogSystem.WriteLogLine(LogPath, TraceLevel.Info, "開始掃描下載檔案目錄;目錄：" + remotePath.Replace("//", "/"), Verbose);
 				string[] files = ListRemoteFiles(host, account, password, port, remotePath, client);
