@@ -21,9 +21,9 @@ namespace AutomationUtil
             string command = "open " + DriveID + " type CDAudio alias driveX";
             // Return codes are not checked, so the door and close commands are still sent if the
             // open fails.
-            AutomationUtil.DeviceSystem.mciSendString(command, null, 0, System.IntPtr.Zero);
-            AutomationUtil.DeviceSystem.mciSendString("set driveX door closed", null, 0, System.IntPtr.Zero);
-            AutomationUtil.DeviceSystem.mciSendString("close driveX", null, 0, System.IntPtr.Zero);
+            mciSendString(command, null, 0, System.IntPtr.Zero);
+            mciSendString("set driveX door closed", null, 0, System.IntPtr.Zero);
+            mciSendString("close driveX", null, 0, System.IntPtr.Zero);
         }
         public static void OpenDrive(string DriveID)
         {
@@ -32,9 +32,9 @@ namespace AutomationUtil
                 throw new System.Exception("wrong drive id:" + DriveID);
             }
             string command = "open " + DriveID + " type CDAudio alias driveX";
-            AutomationUtil.DeviceSystem.mciSendString(command, null, 0, System.IntPtr.Zero);
-            AutomationUtil.DeviceSystem.mciSendString("set driveX door open", null, 0, System.IntPtr.Zero);
-            AutomationUtil.DeviceSystem.mciSendString("close driveX", null, 0, System.IntPtr.Zero);
+            mciSendString(command, null, 0, System.IntPtr.Zero);
+            mciSendString("set driveX door open", null, 0, System.IntPtr.Zero);
+            mciSendString("close driveX", null, 0, System.IntPtr.Zero);
         }
         public static string GetUnusedDriveID()
         {
@@ -67,17 +67,15 @@ namespace AutomationUtil
             };
             string[] driveNames = System.IO.Directory.GetLogicalDrives();
             string allocatedDriveID = "";
-            string[] array = driveIDs;
             // Letters are scanned from C to Z in order. The first free letter is returned in
             // lowercase: with C and D in use, the result is "e:".
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < driveIDs.Length; i++)
             {
-                string driveID = array[i];
+                string driveID = driveIDs[i];
                 bool bIsDriveIDAlreadyExist = false;
-                string[] array2 = driveNames;
-                for (int j = 0; j < array2.Length; j++)
+                for (int j = 0; j < driveNames.Length; j++)
                 {
-                    string driveName = array2[j];
+                    string driveName = driveNames[j];
                     // Logical drive names look like "C:\". Their first two characters are compared
                     // without regard to case, so "C:\" matches "c:".
                     if (driveName != null && driveName.Length > 2)
