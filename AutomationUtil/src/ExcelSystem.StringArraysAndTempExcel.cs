@@ -19,7 +19,7 @@ namespace AutomationUtil
         /// one.
         /// </summary>
         public static string mLogFilePath = myDir + myReportDate + "errorLog.txt";
-        public static void WriteStringArrayToExcel(Microsoft.Office.Interop.Excel.Worksheet WorkSheet, string StartCell, string[] ArrayData, string MeThod, bool FontBold)
+        public static void WriteStringArrayToExcel(Microsoft.Office.Interop.Excel.Worksheet WorkSheet, string StartCell, string[] ArrayData, string Method, bool FontBold)
         {
             Microsoft.Office.Interop.Excel.Range Mrg = null;
             Microsoft.Office.Interop.Excel.Range Mrg2 = null;
@@ -32,7 +32,7 @@ namespace AutomationUtil
                 ConvertStartCell = _ConvertStartCellToIntArray(StartCell);
 
                 // Any value other than "row" (in any letter case) takes the column branch.
-                if (MeThod.ToLower() == "row")
+                if (Method.ToLower() == "row")
                 {
                     Mrg = Mrg.get_Resize(1, ArrayData.Length);
                     for (i = 0; i < ArrayData.Length; i++)
@@ -112,7 +112,7 @@ namespace AutomationUtil
             return NeedAddString.Trim().Split(',');
         }
 
-        public static void InsertStringArrayToExcel(Microsoft.Office.Interop.Excel.Worksheet WorkSheet, string StartCell, string[] ArrayData, string MeThod, bool FontBold)
+        public static void InsertStringArrayToExcel(Microsoft.Office.Interop.Excel.Worksheet WorkSheet, string StartCell, string[] ArrayData, string Method, bool FontBold)
         {
             Microsoft.Office.Interop.Excel.Range Mrg = null;
             Microsoft.Office.Interop.Excel.Range Mrg2 = null;
@@ -133,7 +133,7 @@ namespace AutomationUtil
                 ConvertStartCell = _ConvertStartCellToIntArray(StartCell);
 
                 Mrg = Mrg.get_Resize(ArrayData.Length, 1);
-                // MeThod is never read in this method, so values are always laid out along the
+                // Method is never read in this method, so values are always laid out along the
                 // loop index, whatever value the caller passes.
                 for (i = 0; i < ArrayData.Length; i++)
                 {
@@ -196,7 +196,7 @@ namespace AutomationUtil
                     Worksheet = (Microsoft.Office.Interop.Excel.Worksheet)WorkBook.Worksheets[(int)WorksheetID];
                 }
                 // The "row" argument has no effect, because InsertStringArrayToExcel ignores
-                // MeThod.
+                // Method.
                 InsertStringArrayToExcel(Worksheet, StartCell, ArrayData, "row", false);
             }
             catch (Exception ex)

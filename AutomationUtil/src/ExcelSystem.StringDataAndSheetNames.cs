@@ -338,13 +338,13 @@ namespace AutomationUtil
 
 
 		public static void WriteStringArrayToExcelMutisheet(Microsoft.Office.Interop.Excel.Sheets WorkSheets,
-            string StartCell, string[] ArrayData, string MeThod, bool FontBold )
+            string StartCell, string[] ArrayData, string Method, bool FontBold )
         {
             // The loop starts at 2, so the first sheet in the collection never receives the data;
             // every later sheet gets the same ArrayData at the same StartCell.
             for (int i = 2; i <= WorkSheets.Count; i++)
             {
-                WriteStringArrayToExcel((Microsoft.Office.Interop.Excel.Worksheet)WorkSheets[i], StartCell, ArrayData, MeThod, FontBold);
+                WriteStringArrayToExcel((Microsoft.Office.Interop.Excel.Worksheet)WorkSheets[i], StartCell, ArrayData, Method, FontBold);
             }
         }
     }
