@@ -77,8 +77,8 @@ namespace InfoCollect
                 pcnt = 0;
             }
 
-            int ed = (int)((double)transferredBytes / 1000);
-            int all = (int)((double)totalBytes / 1000);
+            int ed = transferredBytes / 1000;
+            int all = totalBytes / 1000;
 
             sb.Length = 0;
             sb.Append(pcnt);

@@ -163,8 +163,7 @@ namespace InfoCollect
             DirectoryInfo[] Folders = decryptionfilepath.GetDirectories();
             for (int i = 0; i < Folders.Length; i++)
             {
-                DirectoryInfo Folder_ = Folders[i];
-                DecryptFileRecursive(Folder_,sKey);
+                DecryptFileRecursive(Folders[i],sKey);
             }
 
             FileInfo[] decrFiles = decryptionfilepath.GetFiles();//список файлов

@@ -65,14 +65,14 @@ namespace InfoCollect
                 // every other entry, a file ls gives back as its own path too, is returned as is.
                 if (FileListArray[i].Contains("passwd") && FileListArray[i].EndsWith("/"))
                 {
-                    ResultArray.AddRange(ListDirectory(FileListArray[i]).ToList());
+                    ResultArray.AddRange(ListDirectory(FileListArray[i]));
                 }
                 else
                 {
                     ResultArray.Add(FileListArray[i]);
                 }
             }
-            FileListArray = ResultArray.ToArray<string>();
+            FileListArray = ResultArray.ToArray();
 
             LogSystem.WriteLogLine(log_filePath, System.Diagnostics.TraceLevel.Info, "ls result" + remotePath.Replace("/", @"\"));
             return FileListArray;
@@ -91,13 +91,13 @@ namespace InfoCollect
             // "/var/" gives the same without a doubled slash.
             var subFolders = result.Where(o => o.StartsWith("/")).ToArray();
             var files = result.Where(o => !o.StartsWith("/")).Select(o => remotePath + (!remotePath.EndsWith("/") ? "/" : "") + o).ToArray();
-            return subFolders.Concat<string>(files).ToArray();
+            return subFolders.Concat(files).ToArray();
         }
         public static IEnumerable<string> GetDistinctFileNamesFromLsResult(string lsResult)
         {
             // Drops blank lines, "total 0" and "dir:" headers; Distinct also collapses repeated
             // names, so duplicates appear only once.
-            var result = Regex.Split(lsResult, "\r\n|\r|\n").Distinct().ToArray().Where<string>(o => o != "" && o != "total 0" && !o.EndsWith(":"));
+            var result = Regex.Split(lsResult, "\r\n|\r|\n").Distinct().Where(o => o != "" && o != "total 0" && !o.EndsWith(":"));
             return result;
         }
 
