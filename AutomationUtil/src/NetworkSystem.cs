@@ -192,7 +192,7 @@ namespace AutomationUtil
         /// </summary>
         public static string GetMyFirstIP()
         {
-            String strHostName = System.Net.Dns.GetHostName().ToString();
+            String strHostName = System.Net.Dns.GetHostName();
             // Then using host name, get the IP address list..
             IPHostEntry ipHost = Dns.GetHostEntry(strHostName);
 

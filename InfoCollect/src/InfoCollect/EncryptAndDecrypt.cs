@@ -27,7 +27,7 @@ namespace InfoCollect
             {
                 key[i] &= 0x7F;
             }
-            return ASCIIEncoding.ASCII.GetString(key);
+            return Encoding.ASCII.GetString(key);
         }
 
         /// <summary>
@@ -49,8 +49,8 @@ namespace InfoCollect
 
                 desCrypto = new DESCryptoServiceProvider();
 
-                desCrypto.Key = ASCIIEncoding.ASCII.GetBytes(sKey);
-                desCrypto.IV = ASCIIEncoding.ASCII.GetBytes(sKey);
+                desCrypto.Key = Encoding.ASCII.GetBytes(sKey);
+                desCrypto.IV = Encoding.ASCII.GetBytes(sKey);
 
                 ICryptoTransform desencrypt = desCrypto.CreateEncryptor();
                 CryptoStream cryptostream = new CryptoStream(fsEncrypted,
@@ -82,8 +82,8 @@ namespace InfoCollect
             DESCryptoServiceProvider desCryptoProvider;
             desCryptoProvider = new DESCryptoServiceProvider();
 
-            desCryptoProvider.Key = ASCIIEncoding.ASCII.GetBytes(sKey);
-            desCryptoProvider.IV = ASCIIEncoding.ASCII.GetBytes(sKey);
+            desCryptoProvider.Key = Encoding.ASCII.GetBytes(sKey);
+            desCryptoProvider.IV = Encoding.ASCII.GetBytes(sKey);
 
             foreach (string item in sInputFilename)
             {
@@ -124,8 +124,8 @@ namespace InfoCollect
 
             desCryptoProvider = new DESCryptoServiceProvider();
 
-            desCryptoProvider.Key = ASCIIEncoding.UTF8.GetBytes(sKey);
-            desCryptoProvider.IV = ASCIIEncoding.UTF8.GetBytes(sKey);
+            desCryptoProvider.Key = Encoding.UTF8.GetBytes(sKey);
+            desCryptoProvider.IV = Encoding.UTF8.GetBytes(sKey);
 
             using (FileStream fsread = new FileStream(sInputFilename,
                                         FileMode.Open,
